@@ -1,0 +1,15 @@
+using System.Windows.Controls;
+
+namespace Armour
+{
+    public partial class EventChatBubble : UserControl
+    {
+        /// <summary>
+        /// Event bubbles declare no context menu, so they offer no message actions.
+        /// </summary>
+        public EventChatBubble()
+        {
+            InitializeComponent();
+        }
+    }
+}

@@ -1,0 +1,4 @@
+using System.Reflection;
+using System.Runtime.CompilerServices;
+
+[assembly: System.Reflection.AssemblyVersion("5.6.1.0")]
