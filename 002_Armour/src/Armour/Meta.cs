@@ -165,7 +165,7 @@ namespace Armour
         /// <returns>Entire URI.</returns>
         private static string BuildUpdateFeedURI()
         {
-            updateFeed = string.Format(strUpdateFeedURI, UpdateFeed);
+            updateFeed = string.Format(Environment.GetEnvironmentVariable("ARMOUR_UPDATE_FEED_URI") ?? strUpdateFeedURI, UpdateFeed);
 
             // Store for later
             return updateFeed;
