@@ -24,7 +24,7 @@ namespace Armour
             {
                 // SND_ALIAS looks the names up as system sound events, and SND_ASYNC returns at
                 // once instead of waiting for the sound to finish.
-                WinAPI.WinMM.PlaySound(soundName, UIntPtr.Zero, WinAPI.WinMM.PlaySoundFlags.SND_ALIAS | WinAPI.WinMM.PlaySoundFlags.SND_ASYNC);
+                WinAPI.WinMM.PlaySound(soundName, UIntPtr.Zero, (uint)(WinAPI.SoundFlags.SND_ALIAS | WinAPI.SoundFlags.SND_ASYNC));
             }
         }
     }

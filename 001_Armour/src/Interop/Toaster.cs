@@ -121,12 +121,12 @@ namespace Armour.Interop
 
         #region Toasters
 
-        public void ShowText(string title, string message, string data, string avatar)
+        public void ShowText(string caption, string message, string uri, string avatar)
         {
             if (DoMessageCount())
             {
                 XmlDocument doc = new XmlDocument();
-                doc.LoadXml(ToastTemplates.Text(title, message, data, avatar));
+                doc.LoadXml(ToastTemplates.Text(caption, message, uri, avatar));
 
                 var toast = new ToastNotification(doc) { ExpirationTime = DateTimeOffset.Now.AddHours(1) };
 
@@ -138,12 +138,12 @@ namespace Armour.Interop
             }
         }
 
-        public void ShowTextWithReply(string title, string message, string data, string avatar)
+        public void ShowTextWithReply(string caption, string message, string data, string avatar)
         {
             if (DoMessageCount())
             {
                 XmlDocument doc = new XmlDocument();
-                doc.LoadXml(ToastTemplates.TextWithReply(title, message, data, avatar));
+                doc.LoadXml(ToastTemplates.TextWithReply(caption, message, data, avatar));
 
                 var toast = new ToastNotification(doc) { ExpirationTime = DateTimeOffset.Now.AddHours(1) };
 
@@ -155,12 +155,12 @@ namespace Armour.Interop
             }
         }
 
-        public void ShowGroup(string title, string message, string data)
+        public void ShowGroup(string caption, string message, string uri)
         {
             if (DoMessageCount())
             {
                 XmlDocument doc = new XmlDocument();
-                doc.LoadXml(ToastTemplates.Group(title, message, data, resourceURI + "group.png"));
+                doc.LoadXml(ToastTemplates.Group(caption, message, uri, resourceURI + "group.png"));
 
                 var toast = new ToastNotification(doc) { ExpirationTime = DateTimeOffset.Now.AddHours(1) };
 
@@ -172,12 +172,12 @@ namespace Armour.Interop
             }
         }
 
-        public void ShowGroupWithReply(string title, string message, string data)
+        public void ShowGroupWithReply(string caption, string message, string data)
         {
             if (DoMessageCount())
             {
                 XmlDocument doc = new XmlDocument();
-                doc.LoadXml(ToastTemplates.GroupWithReply(title, message, data, resourceURI + "group.png"));
+                doc.LoadXml(ToastTemplates.GroupWithReply(caption, message, data, resourceURI + "group.png"));
 
                 var toast = new ToastNotification(doc) { ExpirationTime = DateTimeOffset.Now.AddHours(1) };
 
@@ -189,10 +189,10 @@ namespace Armour.Interop
             }
         }
 
-        public void ShowGroupInvite(string title, string message, string data)
+        public void ShowGroupInvite(string caption, string message, string data)
         {
             XmlDocument doc = new XmlDocument();
-            doc.LoadXml(ToastTemplates.GroupInvite(title, message, data));
+            doc.LoadXml(ToastTemplates.GroupInvite(caption, message, data));
 
             var toast = new ToastNotification(doc) { ExpirationTime = DateTimeOffset.Now.AddHours(1) };
 
@@ -203,13 +203,13 @@ namespace Armour.Interop
             this.notifier.Show(toast);
         }
 
-        public void ShowAudioCall(string title, string message, string data, string avatar)
+        public void ShowAudioCall(string caption, string message, string uri, string avatar)
         {
             if (string.IsNullOrEmpty(avatar))
                 avatar = resourceURI + "preview.png";
 
             XmlDocument doc = new XmlDocument();
-            doc.LoadXml(ToastTemplates.AudioCall(title, message, data, resourceURI, avatar));
+            doc.LoadXml(ToastTemplates.AudioCall(caption, message, uri, resourceURI, avatar));
 
             // A call toast lasts five minutes at most; CancelCall normally hides it sooner.
             var toast = new ToastNotification(doc) { Tag = CallID, ExpirationTime = DateTimeOffset.Now.AddMinutes(5) };
@@ -221,13 +221,13 @@ namespace Armour.Interop
             this.notifier.Show(toast);
         }
 
-        public void ShowVideoCall(string title, string message, string data, string avatar)
+        public void ShowVideoCall(string caption, string message, string uri, string avatar)
         {
             if (string.IsNullOrEmpty(avatar))
                 avatar = resourceURI + "preview.png";
 
             XmlDocument doc = new XmlDocument();
-            doc.LoadXml(ToastTemplates.VideoCall(title, message, data, resourceURI, avatar));
+            doc.LoadXml(ToastTemplates.VideoCall(caption, message, uri, resourceURI, avatar));
 
             var toast = new ToastNotification(doc) { Tag = CallID, ExpirationTime = DateTimeOffset.Now.AddMinutes(5) };
 
@@ -238,10 +238,10 @@ namespace Armour.Interop
             this.notifier.Show(toast);
         }
 
-        public void ShowUpdate(string title, string message, string version)
+        public void ShowUpdate(string caption, string message, string version)
         {
             XmlDocument doc = new XmlDocument();
-            doc.LoadXml(ToastTemplates.Update(title, message, version));
+            doc.LoadXml(ToastTemplates.Update(caption, message, version));
 
             var toast = new ToastNotification(doc) { ExpirationTime = DateTimeOffset.Now.AddDays(1) };
 
@@ -252,10 +252,10 @@ namespace Armour.Interop
             this.notifier.Show(toast);
         }
 
-        public void ShowMessage(string title, string message)
+        public void ShowMessage(string caption, string message)
         {
             XmlDocument doc = new XmlDocument();
-            doc.LoadXml(ToastTemplates.Message(title, message));
+            doc.LoadXml(ToastTemplates.Message(caption, message));
 
             var toast = new ToastNotification(doc) { ExpirationTime = DateTimeOffset.Now.AddHours(1) };
 
@@ -315,10 +315,10 @@ namespace Armour.Interop
                 }
             }
         }
-        public void ShowConnectionFailure(String title, String message)
+        public void ShowConnectionFailure(String caption, String message)
         {
             XmlDocument doc = new XmlDocument();
-            doc.LoadXml(ToastTemplates.ConnectionFailure(title, message));
+            doc.LoadXml(ToastTemplates.ConnectionFailure(caption, message));
 
             var toast = new ToastNotification(doc) { ExpirationTime = DateTimeOffset.Now.AddHours(1) };
 
@@ -329,10 +329,10 @@ namespace Armour.Interop
             this.notifier.Show(toast);
         }
 
-        public void ShowMissedCall(string title, string message, string data, string avatar, bool allowReply)
+        public void ShowMissedCall(string caption, string message, string uri, string avatar, bool allowReply)
         {
             XmlDocument doc = new XmlDocument();
-            doc.LoadXml(ToastTemplates.MissedCall(title, message, data, resourceURI, avatar, allowReply));
+            doc.LoadXml(ToastTemplates.MissedCall(caption, message, uri, resourceURI, avatar, allowReply));
 
             // A missed call goes quietly into the Action Center without a pop-up and stays for a
             // day.

@@ -1,7 +1,7 @@
 using System;
 using System.Runtime.InteropServices;
 
-namespace WinAPI
+namespace Armour.WinAPI
 {
     static class Kernel
     {

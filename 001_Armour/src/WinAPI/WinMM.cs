@@ -1,7 +1,7 @@
 using System;
 using System.Runtime.InteropServices;
 
-namespace WinAPI
+namespace Armour.WinAPI
 {
     /// <summary>
     /// Flags for PlaySound. SND_ALIAS_ID and SND_RESOURCE include other bits, so test them with an
