@@ -5,8 +5,6 @@ using System.Windows.Input;
 using CommunityToolkit.Mvvm.Messaging;
 using Microsoft.Extensions.DependencyInjection;
 using Armour.Messaging;
-using Armour.Types;
-using Armour.Model;
 using Armour.Core;
 using Armour.Helpers;
 using Armour.Interfaces;

@@ -1,9 +1,6 @@
 using System.Collections.Generic;
 using System.Collections.ObjectModel;
 using System.Collections.Specialized;
-using Armour.Backend.Domain;
-using Armour.Backend.Fs;
-using Armour.Backend.Helpers;
 using System;
 using System.IO;
 using System.Windows;

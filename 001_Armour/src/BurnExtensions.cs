@@ -1,5 +1,4 @@
 using Armour.Core;
-using Armour.Data;
 
 namespace Armour
 {

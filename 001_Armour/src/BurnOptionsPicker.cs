@@ -1,4 +1,3 @@
-using Armour.Backend.Domain;
 using Armour.Core;
 using System.ComponentModel;
 using System.Windows;

@@ -5,8 +5,6 @@ using System.Windows.Controls;
 using System.Collections.Generic;
 
 using Armour.Core;
-using Armour.Model;
-using Armour.Types;
 
 namespace Armour
 {

@@ -1,7 +1,6 @@
 using System.Collections.Generic;
 using System.Collections.ObjectModel;
 using System.ComponentModel;
-using Armour.Backend.Domain;
 using Armour.Core;
 
 namespace Armour

@@ -605,7 +605,7 @@ namespace Armour
                         break;
                 }
 
-                updateFeed = string.Format(Meta.strUpdateFeedURI, uri);
+                updateFeed = string.Format(Environment.GetEnvironmentVariable("ARMOUR_UPDATE_FEED_URI") ?? Meta.strUpdateFeedURI, uri);
             }
             else
             {
@@ -1023,7 +1023,7 @@ namespace Armour
 
             // Necessary certificate resources
             string bssCert1Path = System.IO.Path.Combine(Meta.coreFolder, strBSSCert1File);
-            if (!File.Exists(bssCert1Path))
+            if (!System.IO.File.Exists(bssCert1Path))
             {
                 var assembly = Assembly.GetEntryAssembly();
                 if (assembly != null)
@@ -1037,7 +1037,7 @@ namespace Armour
             }
 
             string bssCert2Path = System.IO.Path.Combine(Meta.coreFolder, strBSSCert2File);
-            if (!File.Exists(bssCert2Path))
+            if (!System.IO.File.Exists(bssCert2Path))
             {
                 var assembly = Assembly.GetEntryAssembly();
                 if (assembly != null)

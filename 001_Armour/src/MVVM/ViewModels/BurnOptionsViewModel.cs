@@ -117,9 +117,9 @@ namespace Armour.MVVM.ViewModels
         /// </remarks>
         private void CheckValidity()
         {
-            // Burning with a zero duration is invalid; with mode NONE any time is accepted,
+            // Burning with a zero duration is invalid; with mode None any time is accepted,
             // including all zeros.
-            if (MessageBurnMode != MessageBurnMode.NONE && Days == 0 && Hours == 0 && Minutes == 0)
+            if (MessageBurnMode != MessageBurnMode.None && Days == 0 && Hours == 0 && Minutes == 0)
             {
                 IsBurnTimeValid = false;
                 return;

@@ -1,6 +1,7 @@
 using Armour.Data;
 using Armour.Factories;
 using Armour.Messaging;
+using CommunityToolkit.Mvvm.ComponentModel;
 using CommunityToolkit.Mvvm.Messaging;
 using CommunityToolkit.Mvvm.Input;
 using System.Windows;

@@ -7,6 +7,7 @@ using Armour.Data;
 using Armour.Factories;
 using Armour.Interfaces;
 using Armour.Messaging;
+using CommunityToolkit.Mvvm.ComponentModel;
 using CommunityToolkit.Mvvm.Input;
 using CommunityToolkit.Mvvm.Messaging;
 
@@ -210,7 +211,7 @@ namespace Armour.MVVM.ViewModels
                 {
                     foreach (var contact in localResult.Contacts)
                     {
-                        filteredContacts.Add(viewModelFactory.CreateContactViewModel(contact.Contact, FormatSearchResult(contact)));
+                        filteredContacts.Add(viewModelFactory.CreateContactViewModel(contactsService.ConvertContact(contact.Contact), FormatSearchResult(contact)));
                     }
                 }
 
@@ -218,7 +219,9 @@ namespace Armour.MVVM.ViewModels
                 {
                     foreach (var contact in gddResult.Contacts)
                     {
-                        filteredContacts.Add(viewModelFactory.CreateContactViewModel(contact.Contact, FormatSearchResult(contact)));
+                        var gddContact = contactsService.ConvertContact(contact.Contact);
+                        gddContact.Origin = ContactOrigin.Gdd;
+                        filteredContacts.Add(viewModelFactory.CreateContactViewModel(gddContact, FormatSearchResult(contact)));
                     }
                 }
             }

@@ -2,6 +2,7 @@ using Armour.Data;
 using Armour.Factories;
 using Armour.Interfaces;
 using Armour.Messaging;
+using CommunityToolkit.Mvvm.ComponentModel;
 using CommunityToolkit.Mvvm.Messaging;
 using CommunityToolkit.Mvvm.Input;
 using System;

@@ -1,0 +1,8 @@
+namespace Armour.Data
+{
+    public enum ContactPurpose
+    {
+        Colleague,
+        NotColleague
+    }
+}

@@ -1,0 +1,12 @@
+namespace Armour.Data
+{
+    public enum ContactType
+    {
+        Normal,
+        System,
+        AAC,
+        Gateway,
+        Conference,
+        Device
+    }
+}
