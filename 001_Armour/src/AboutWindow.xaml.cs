@@ -14,6 +14,7 @@ namespace Armour
         protected override void OnSourceInitialized(EventArgs e)
         {
             base.OnSourceInitialized(e);
+            versionText.Text = $"{Shared.Data.AppName} {Shared.Data.VersionForDisplay}";
             // The channel text is set once here. After that, only the key handler changes it.
             UpdateChannelText();
         }

@@ -37,6 +37,15 @@ namespace Armour
             // The rest is all done within contact list viewmodel
         }
 
+        public override void Refresh()
+        {
+            base.Refresh();
+
+            // Setting the search text makes the view model rebuild the list for the current
+            // search.
+            viewModel.SearchText = viewModel.SearchText;
+        }
+
         // Export/Clear
         private void Tools_Click(object sender, RoutedEventArgs e)
         {

@@ -11,5 +11,13 @@ namespace Armour
         {
             InitializeComponent();
         }
+
+        /// <summary>
+        /// Shows the given viewer, a RoomEventViewer, as the bubble's content.
+        /// </summary>
+        public EventChatBubble(ArmourMessageViewerBase viewer) : this()
+        {
+            content.Content = viewer;
+        }
     }
 }

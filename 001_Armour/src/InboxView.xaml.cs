@@ -29,6 +29,14 @@ namespace Armour
             DataContext = viewModel;
         }
 
+        public override void Refresh()
+        {
+            base.Refresh();
+
+            // The view model rebuilds the chat list and keeps its per-chat subscriptions.
+            viewModel.Refresh();
+        }
+
         private void MessageListItem_MouseDoubleClick(object sender, MouseButtonEventArgs e)
         {
             ListBoxItem item = e.Source as ListBoxItem;

@@ -127,7 +127,7 @@ namespace Armour {
                 // exchange.
                 var action = (AppLaunchAction)wParamValue;
 
-                if(action == AppLaunchAction.Focus) {
+                if(action == AppLaunchAction.None) {
                     if(this.Visibility == Visibility.Collapsed) {
                         // The application is running but silent, we should show it
                         this.ShowActivated = true;
@@ -221,8 +221,8 @@ namespace Armour {
         }
 
         public void ProcessLaunchAction(AppLaunchAction action, Uri deepLinkUri = null) {
-            if(action == AppLaunchAction.Focus) {
-                // Focus is already handled in WndProc, so it needs no deferred work here.
+            if(action == AppLaunchAction.None) {
+                // A plain launch (None) only brings the window forward, which WndProc does, so it needs no deferred work here.
                 return;
             }
 
@@ -573,10 +573,10 @@ namespace Armour {
         #region Handlers (ConnectionManager)
 
         private void Connect_ConnectionStatusChanged(ConnectionStatus newStatus) {
-            // Views are refreshed once on the first Online status only; later reconnects do not
+            // Views are refreshed once on the first Connected status only; later reconnects do not
             // refresh them.
             if(!firstConnectionWasMade) {
-                if(newStatus == ConnectionStatus.Online) {
+                if(newStatus == ConnectionStatus.Connected) {
                     firstConnectionWasMade = true;
 
                     contacts.Refresh();

@@ -1,5 +1,6 @@
 using System.Windows;
 using System.Windows.Controls;
+using Armour.Core;
 
 namespace Armour
 {
@@ -14,6 +15,14 @@ namespace Armour
         public OutgoingChatBubble()
         {
             InitializeComponent();
+        }
+
+        /// <summary>
+        /// Shows the given viewer as the bubble's content.
+        /// </summary>
+        public OutgoingChatBubble(ArmourMessageViewerBase viewer) : this()
+        {
+            content.Content = viewer;
         }
 
         private void Bubble_ContextMenuOpening(object sender, ContextMenuEventArgs e)
@@ -64,6 +73,32 @@ namespace Armour
         private void Save_Click(object sender, RoutedEventArgs e)
         {
             Viewer?.Save();
+        }
+
+        private void Resend_Click(object sender, RoutedEventArgs e)
+        {
+            Viewer?.Resend();
+        }
+
+        private void Forward_Click(object sender, RoutedEventArgs e)
+        {
+            Viewer?.Forward();
+        }
+
+        private void DeliveryReport_Click(object sender, RoutedEventArgs e)
+        {
+            Viewer?.ShowDeliveryReport();
+        }
+
+        /// <summary>
+        /// A bubble without a viewer deletes the message it shows, which is its data context.
+        /// </summary>
+        private void Delete_Click(object sender, RoutedEventArgs e)
+        {
+            if (Viewer != null)
+                Viewer.Delete();
+            else
+                ArmourMessageViewerBase.DeleteMessage(DataContext as MessageBase);
         }
     }
 }

@@ -1,3 +1,4 @@
+#nullable enable
 using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Input;

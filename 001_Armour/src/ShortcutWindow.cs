@@ -22,7 +22,7 @@ public partial class ShortcutWindow : Window
         SystemHelper.NotifyAppShortcutRestorationResult(result);
 
         // On failure the window stays open, so the user can retry or turn the reminder off.
-        if (result == AppShortcutRestorationResult.Restored)
+        if (result == AppShortcutRestorationResult.Success)
             Close();
     }
 }
