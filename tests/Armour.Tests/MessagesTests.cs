@@ -1,0 +1,65 @@
+using System.Linq;
+using Armour.Core;
+using Xunit;
+
+namespace Armour.Tests
+{
+    public class MessagesTests
+    {
+        private static UserData Self => new UserData(Client.User, Client.Community);
+
+        private static Message[] Chat() => Meta.Core.Messages.FindMessages(Self).ToArray();
+
+        [Fact]
+        public void MessageIsSentAndBothCopiesBurnWhenTheirTimeIsUp()
+        {
+            Client.Start();
+            Meta.Messages.Start();
+            Meta.Connect.Connect();
+            Assert.True(Client.Eventually(() => Meta.Connect.IsXMPPConnected));
+            int modified = 0;
+            Meta.Messages.MessageModified += () => modified++;
+
+            // Sent to the own account, the message comes back as a received one
+            Meta.Messages.Compose(Client.User, Client.Community, "burn after sending", MessageBurnMode.OnSend, 2);
+
+            Assert.True(Client.Eventually(() => Chat().Length == 2 && Chat().All(m => m.State != MessageState.Sending)));
+            var sent = Chat().Single(m => m.IsFromMe);
+            var received = Chat().Single(m => !m.IsFromMe);
+            Assert.Equal(MessageState.Sent, sent.State);
+            Assert.Equal(MessageType.Ephemeral, received.MessageType);
+            Assert.Equal("burn after sending", received.GetTextData());
+            Assert.True(Meta.Messages.IsBurnScheduled(received.UID));
+
+            Assert.True(Client.Eventually(() => Chat().All(m => m.State == MessageState.Deleted)));
+            Assert.Equal(string.Empty, Meta.Core.Messages.FindMessage(received.UID).GetTextData());
+            Assert.True(modified > 0);
+            Assert.False(Meta.Messages.IsBurnScheduled(sent.UID));
+            Assert.False(Meta.Messages.IsBurnScheduled(received.UID));
+        }
+
+        [Fact]
+        public void MessageComposedOfflineIsSentOnConnectAndChatCanBeRemoved()
+        {
+            Client.Start();
+            Meta.Messages.Start();
+            int unread = -1;
+            Meta.Messages.UnreadMessagesChanged += count => unread = count;
+
+            Meta.Messages.Compose(Client.User, Client.Community, "hello", MessageBurnMode.None, 0);
+            Assert.Equal(MessageState.Sending, Chat().Single().State);
+
+            Meta.Connect.Connect();
+            Assert.True(Client.Eventually(() => Chat().Length == 2 && Chat().All(m => m.State != MessageState.Sending)));
+            Assert.True(Client.Eventually(() => unread == 1));
+            var received = Chat().Single(m => !m.IsFromMe);
+            Assert.False(Meta.Messages.IsBurnScheduled(received.UID));
+
+            Meta.Messages.SendReadNotification(received);
+            Assert.Equal(0, unread);
+
+            Meta.Messages.RemoveChat(Client.User, Client.Community);
+            Assert.Empty(Chat());
+        }
+    }
+}
