@@ -19,6 +19,16 @@ namespace Armour
         {
             InitializeComponent();
 
+            // Launched with a provisioning link: its data fills the fields
+            if (Meta.LaunchAction == AppLaunchAction.DeepLink && Meta.LaunchURI?.Host == "provision")
+            {
+                var query = StringHelper.ParseQueryString(Meta.LaunchURI.Query);
+                if (query.TryGetValue("bss_server", out string server)) serverBox.Text = server;
+                if (query.TryGetValue("activation_id", out string activation)) activationBox.Text = activation;
+                if (query.TryGetValue("service_auth", out string serviceAuth)) serviceAuthBox.Password = serviceAuth;
+                if (query.TryGetValue("pin", out string pin)) pinBox.Password = pin;
+            }
+
             Validate();
         }
 

@@ -151,7 +151,7 @@ namespace Armour
         }
 
         /// <summary>
-        /// Replaces the messages shown. Deleted messages are left out.
+        /// Replaces the messages shown. Deleted messages are left out, burned ones stay as such.
         /// </summary>
         protected void ShowMessages(IEnumerable<MessageBase> source)
         {
@@ -159,7 +159,7 @@ namespace Armour
 
             foreach (MessageBase message in source)
             {
-                if (message.State != MessageState.Deleted)
+                if (message.State != MessageState.Deleted || IsBurned(message))
                 {
                     messages.Add(message);
                 }
@@ -170,7 +170,7 @@ namespace Armour
 
         /// <summary>
         /// Shows a new or changed message, matched by its store ID, since uploads change their
-        /// UID. A changed message gets a new bubble; a deleted one is removed.
+        /// UID. A changed or burned message gets a new bubble; a deleted one is removed.
         /// </summary>
         protected void ShowMessage(MessageBase message)
         {
@@ -189,7 +189,7 @@ namespace Armour
                 }
             }
 
-            if (message.State == MessageState.Deleted)
+            if (message.State == MessageState.Deleted && !IsBurned(message))
             {
                 if (index >= 0)
                 {
@@ -282,8 +282,21 @@ namespace Armour
             }
         }
 
+        // A time-sensitive message whose contents were deleted has burned
+        private static bool IsBurned(MessageBase message)
+        {
+            return message.State == MessageState.Deleted && message.MessageType == MessageType.Ephemeral;
+        }
+
         private FrameworkElement CreateBubble(MessageBase message)
         {
+            if (IsBurned(message))
+            {
+                var burned = new ArmourMessageViewerBase { MessageData = message, Content = new TextBlock { Text = ArmourStrings.CharredMessage } };
+                burned.Init();
+                return new IncomingChatBubble(burned) { HorizontalAlignment = HorizontalAlignment.Left };
+            }
+
             if (message is RoomMessage roomMessage && roomMessage.IsEvent)
             {
                 var eventViewer = new RoomEventViewer { MessageData = message };

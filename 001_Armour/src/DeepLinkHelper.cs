@@ -88,7 +88,7 @@ namespace Armour
 
                                     Meta.Log($">> Deep link >> decryption result >> {(string.IsNullOrWhiteSpace(decryptedString) ? "empty" : "obtained")} <<");
 
-                                    if (!string.IsNullOrWhiteSpace(decryptedString) && Uri.TryCreate(decryptedString.Trim(), UriKind.RelativeOrAbsolute, out var uri))
+                                    if (!string.IsNullOrWhiteSpace(decryptedString) && Uri.TryCreate(decryptedString.Trim(), UriKind.Absolute, out var uri))
                                     {
                                         Meta.Log($">> Deep link >> recursively calling itself with decrypted URI <<");
 

@@ -365,7 +365,7 @@ namespace Armour
 			}
 
 			Message msg = new Message { UID = id, User = message.Sender, IsRead = false, BodyBASE64 = message.Message, MimeType = message.MimeType, Timestamp = message.Timestamp, State = MessageState.Received, MediaState = MediaState.Waiting, RelativeFile = message.FileName, MessageType = (message.BurnTime > 0) ? MessageType.Ephemeral : MessageType.Unset, BurnMode = message.BurnMode };
-			msg.ApplyLifetime(message.BurnTime);
+			msg.BurnTime = message.BurnTime;
 			Meta.Messages.Add(ref msg);
 			// An ID of -1 means the store did not accept the message, for example a duplicate
 			// delivery. Returning here avoids adding a second file record or starting a second

@@ -252,6 +252,11 @@ namespace Armour
                 Erase(message);
             }
             Meta.Core.Messages.Update(message);
+            // A message sent at last (an upload, say) starts its burn
+            if (IsBurnDue(message))
+            {
+                ScheduleMessageBurn(message);
+            }
 
             NotifyMessageSubscribers(message);
             Raise(() => MessageModified?.Invoke());
@@ -264,6 +269,10 @@ namespace Armour
                 Erase(message);
             }
             Meta.Core.Rooms.UpdateRoomMessage(message);
+            if (IsBurnDue(message))
+            {
+                ScheduleMessageBurn(message);
+            }
 
             var roomName = message.RoomName;
             NotifyRoomMessageSubscribers(message);

@@ -32,12 +32,12 @@ namespace Armour
         public UpdateWindow()
         {
             InitializeComponent();
+            // Version raises no change notification, so it is set before the OneWay binding reads
+            // it when the window becomes its own data context.
+            Version = App.Self.Services.GetService<Interfaces.IAppInfoService>().Version.ToString();
             // The XAML binds the current version label to Version, so the window must be its own
             // data context.
             DataContext = this;
-            // Version is set after DataContext and raises no change notification, so the OneWay
-            // binding reads it only if it is set before the layout pass.
-            Version = App.Self.Services.GetService<Interfaces.IAppInfoService>().Version.ToString();
         }
 
         /// <summary>

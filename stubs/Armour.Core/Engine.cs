@@ -68,11 +68,11 @@ namespace Armour.Core
             return self != null && user != null && self == user;
         }
 
-        // The KMS knows the communities of the bootstrap data: the user's own community.
+        // Once bootstrapped, the KMS answers for any community: an ordinary one, where the user
+        // is no admin.
         internal CommunityDetails GetCommunityDetails(string community)
         {
-            var self = User;
-            if (self == null || string.IsNullOrEmpty(community) || community != self.Community)
+            if (User == null || string.IsNullOrEmpty(community))
             {
                 return null;
             }
