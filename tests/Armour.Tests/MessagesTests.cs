@@ -61,5 +61,30 @@ namespace Armour.Tests
             Meta.Messages.RemoveChat(Client.User, Client.Community);
             Assert.Empty(Chat());
         }
+
+        [Fact]
+        public void AttachmentStartsItsBurnOnceSent()
+        {
+            Client.Start();
+
+            // As FileManager stores an upload, then marks it sent when the upload is done
+            var message = new Message
+            {
+                UID = StringHelper.GenerateUUID(),
+                User = Self,
+                Timestamp = DateTimeHelper.Now(),
+                State = MessageState.Sending,
+                MessageType = MessageType.Ephemeral,
+                BurnMode = MessageBurnMode.OnSend,
+                BurnTime = 60,
+            };
+            Meta.Messages.Add(ref message);
+            Assert.False(Meta.Messages.IsBurnScheduled(message.UID));
+
+            message.State = MessageState.Sent;
+            Meta.Messages.Update(message);
+
+            Assert.True(Meta.Messages.IsBurnScheduled(message.UID));
+        }
     }
 }
