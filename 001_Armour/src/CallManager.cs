@@ -30,8 +30,7 @@ namespace Armour
         private (string user, string community, bool isVideo)? queuedCall = null;
 
         private int missedCount = -1;
-        private SynchronizationContext uiContext = null;
-        private Thread uiThread = null;
+        private readonly UIThreadContext ui = new UIThreadContext();
 
         public CallManager()
         {
@@ -43,11 +42,7 @@ namespace Armour
 
         public void Start()
         {
-            if (SynchronizationContext.Current != null)
-            {
-                uiContext = SynchronizationContext.Current;
-                uiThread = Thread.CurrentThread;
-            }
+            ui.Capture();
 
             RefreshMissedCount();
         }
@@ -249,14 +244,7 @@ namespace Armour
         // Core events arrive on core threads; tones and notifications belong to the UI thread
         private void Raise(Action action)
         {
-            if (uiContext == null || Thread.CurrentThread == uiThread)
-            {
-                action();
-            }
-            else
-            {
-                uiContext.Post(_ => action(), null);
-            }
+            ui.Raise(action);
         }
 
         #endregion

@@ -66,8 +66,7 @@ namespace Armour
         public bool StayOffline { get; set; } = false;
 
         private IKmsService kms = null;
-        private SynchronizationContext uiContext = null;
-        private Thread uiThread = null;
+        private readonly UIThreadContext ui = new UIThreadContext();
         private Timer rolloverTimer = null;
         private bool isKmsInitialised = false;
 
@@ -96,7 +95,7 @@ namespace Armour
         /// </summary>
         public void Init()
         {
-            CaptureUIContext();
+            ui.Capture();
 
             Task.Run(() =>
             {
@@ -114,7 +113,7 @@ namespace Armour
         /// </summary>
         public void Start()
         {
-            CaptureUIContext();
+            ui.Capture();
 
             Meta.Core.RefreshAvailableCommunities();
 
@@ -445,25 +444,9 @@ namespace Armour
         }
 
         // Events go to the thread that ran Init or Start
-        private void CaptureUIContext()
-        {
-            if (SynchronizationContext.Current != null)
-            {
-                uiContext = SynchronizationContext.Current;
-                uiThread = Thread.CurrentThread;
-            }
-        }
-
         private void Raise(Action action)
         {
-            if (uiContext == null || Thread.CurrentThread == uiThread)
-            {
-                action();
-            }
-            else
-            {
-                uiContext.Post(_ => action(), null);
-            }
+            ui.Raise(action);
         }
 
         #endregion

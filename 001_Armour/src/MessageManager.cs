@@ -65,8 +65,7 @@ namespace Armour
         private readonly List<string> pendingUIDs = new List<string>();
 
         private readonly object sync = new object();
-        private SynchronizationContext uiContext = null;
-        private Thread uiThread = null;
+        private readonly UIThreadContext ui = new UIThreadContext();
 
         public MessageManager()
         {
@@ -85,11 +84,7 @@ namespace Armour
         /// </summary>
         public void Start()
         {
-            if (SynchronizationContext.Current != null)
-            {
-                uiContext = SynchronizationContext.Current;
-                uiThread = Thread.CurrentThread;
-            }
+            ui.Capture();
 
             foreach (var message in FindAllMessages())
             {
@@ -919,14 +914,7 @@ namespace Armour
         // Events go to the thread that ran Start
         private void Raise(Action action)
         {
-            if (uiContext == null || Thread.CurrentThread == uiThread)
-            {
-                action();
-            }
-            else
-            {
-                uiContext.Post(_ => action(), null);
-            }
+            ui.Raise(action);
         }
 
         #endregion
