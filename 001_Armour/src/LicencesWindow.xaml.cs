@@ -6,6 +6,8 @@ using System.Windows.Input;
 using Armour.Core;
 using CommunityToolkit.Mvvm.ComponentModel;
 using Microsoft.Extensions.DependencyInjection;
+using NAudio.MediaFoundation;
+using NAudio.Wave;
 
 namespace Armour
 {
@@ -28,6 +30,9 @@ namespace Armour
             // The application's own packages, with the versions actually loaded.
             AppendLibrary(text, typeof(ObservableObject).Assembly, "MIT License, Copyright (c) .NET Foundation and Contributors");
             AppendLibrary(text, typeof(ServiceCollection).Assembly, "MIT License, Copyright (c) .NET Foundation and Contributors");
+            AppendLibrary(text, typeof(WaveFormat).Assembly, "MIT License, Copyright (c) Mark Heath");
+            AppendLibrary(text, typeof(WaveInEvent).Assembly, "MIT License, Copyright (c) Mark Heath");
+            AppendLibrary(text, typeof(MediaFoundationEncoder).Assembly, "MIT License, Copyright (c) Mark Heath");
 
             // The core reports the third party libraries it is built with.
             ArmourCoreLibDetails libVersions = Meta.Core?.Mediator?.LibraryVersions;

@@ -114,7 +114,10 @@ namespace Armour {
                 IsUpdaterEnabled = res;
             });
 
-            ProcessLaunchAction(Meta.LaunchAction);
+            // An activation in this start took the data of the launch's provisioning link already.
+            if(!Meta.IsFreshlyActivated || Meta.LaunchURI?.Host != "provision") {
+                ProcessLaunchAction(Meta.LaunchAction);
+            }
         }
 
         private IntPtr WndProc(IntPtr hwnd, int msg, IntPtr wParam, IntPtr lParam, ref bool handled) {

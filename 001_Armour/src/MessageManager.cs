@@ -86,14 +86,6 @@ namespace Armour
         {
             ui.Capture();
 
-            foreach (var message in FindAllMessages())
-            {
-                if (IsBurnDue(message))
-                {
-                    ScheduleMessageBurn(message);
-                }
-            }
-
             RefreshUnreadCount();
         }
 
@@ -375,10 +367,19 @@ namespace Armour
         #region Notifications
 
         /// <summary>
-        /// Counts the unread messages of every chat and raises UnreadMessagesChanged.
+        /// Counts the unread messages of every chat and raises UnreadMessagesChanged. The stored
+        /// messages that are due to burn, such as those marked read in the inbox, start their burn.
         /// </summary>
         public void RefreshUnreadCount()
         {
+            foreach (var message in FindAllMessages())
+            {
+                if (IsBurnDue(message))
+                {
+                    ScheduleMessageBurn(message);
+                }
+            }
+
             int count = 0;
             foreach (var message in Meta.Core.Messages.FindMostRecentMessagesByUsers())
             {
@@ -498,14 +499,22 @@ namespace Armour
         }
 
         /// <summary>
-        /// Whether the message's burn is scheduled (and it is not burned yet).
+        /// Whether the message's burn is scheduled, or has run (the message is burned).
         /// </summary>
         public bool IsBurnScheduled(string uid)
         {
+            if (uid == null)
+            {
+                return false;
+            }
             lock (sync)
             {
-                return uid != null && burnTimers.ContainsKey(uid);
+                if (burnTimers.ContainsKey(uid))
+                {
+                    return true;
+                }
             }
+            return FindMessageEx(uid)?.State == MessageState.Deleted;
         }
 
         // Called with the lock held

@@ -34,8 +34,29 @@ namespace Armour.Tests
             Assert.True(Client.Eventually(() => Chat().All(m => m.State == MessageState.Deleted)));
             Assert.Equal(string.Empty, Meta.Core.Messages.FindMessage(received.UID).GetTextData());
             Assert.True(modified > 0);
-            Assert.False(Meta.Messages.IsBurnScheduled(sent.UID));
+            // Burned messages count as scheduled: the inbox no longer hides their contents
+            Assert.True(Meta.Messages.IsBurnScheduled(sent.UID));
+            Assert.True(Meta.Messages.IsBurnScheduled(received.UID));
+        }
+
+        [Fact]
+        public void MessageMarkedReadInTheInboxStartsItsBurn()
+        {
+            Client.Start();
+            Meta.Messages.Start();
+            Meta.Connect.Connect();
+            Assert.True(Client.Eventually(() => Meta.Connect.IsXMPPConnected));
+
+            Meta.Messages.Compose(Client.User, Client.Community, "burn after reading", MessageBurnMode.OnRead, 1);
+            Assert.True(Client.Eventually(() => Chat().Any(m => !m.IsFromMe)));
+            var received = Chat().Single(m => !m.IsFromMe);
             Assert.False(Meta.Messages.IsBurnScheduled(received.UID));
+
+            // As the inbox's "Mark all as read" does
+            Meta.Core.Messages.MarkAllUnreadAsReadForState(Self, MessageState.Inbox);
+            Meta.Messages.RefreshUnreadCount();
+
+            Assert.True(Client.Eventually(() => Meta.Core.Messages.FindMessage(received.UID).State == MessageState.Deleted));
         }
 
         [Fact]
