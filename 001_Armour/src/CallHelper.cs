@@ -1,4 +1,5 @@
 using System.Windows;
+using Armour.Core;
 
 namespace Armour
 {
@@ -37,6 +38,15 @@ namespace Armour
             }
 
             return true;
+        }
+
+        /// <summary>
+        /// Tells a call log entry's kind, as in "Missed video call" or "Outgoing audio call".
+        /// </summary>
+        public static string Describe(CallInfo call)
+        {
+            var type = call.Type == CallType.Video ? "video call" : "audio call";
+            return (call.IsMissed ? "Missed " : call.IsIncoming ? "Incoming " : "Outgoing ") + type;
         }
 
         #endregion

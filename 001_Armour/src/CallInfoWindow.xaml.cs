@@ -22,15 +22,7 @@ namespace Armour
             nameText.Text = Meta.Lookup.Resolve(call.User);
             userText.Text = $"{call.User.URI} @ {call.User.Community}";
 
-            var type = call.Type == CallType.Video ? "video call" : "audio call";
-            if (call.IsMissed)
-            {
-                typeText.Text = "Missed " + type;
-            }
-            else
-            {
-                typeText.Text = (call.IsIncoming ? "Incoming " : "Outgoing ") + type;
-            }
+            typeText.Text = CallHelper.Describe(call);
 
             timeText.Text = DateTimeOffset.FromUnixTimeSeconds(call.Timestamp).ToLocalTime().ToString("f");
             durationText.Text = "Duration: " + TimeSpan.FromSeconds(call.Duration).ToString(@"h\:mm\:ss");

@@ -54,6 +54,8 @@ namespace Armour
             // Paired with the unsubscribes in OnClosing, so a closed window is not kept alive.
             Meta.Messages.SubscribeToSingleMessageUpdateNotifications(user, community, Messages_MessageUpdated);
             Meta.Files.SubscribeToIncomingFileNotifications(ConversationID, Files_IncomingFile);
+            Meta.Presence.SubscribeToPresenceNotifications(user, community, Presence_Changed);
+            presenceText.Text = Meta.Presence.GetStatusText(user, community);
 
             ApplyLaunchAction(action);
         }
@@ -75,6 +77,7 @@ namespace Armour
 
             Meta.Messages.UnsubscribeFromSingleMessageUpdateNotifications(User, Community, Messages_MessageUpdated);
             Meta.Files.UnsubscribeFromIncomingFileNotifications(ConversationID, Files_IncomingFile);
+            Meta.Presence.UnsubscribeFromPresenceNotifications(User, Community, Presence_Changed);
         }
 
         protected override void RefreshMessageInPlace(MessageBase msg)
@@ -111,6 +114,11 @@ namespace Armour
         private void Files_IncomingFile(string id)
         {
             ShowMessage(Meta.Core.Messages.FindMessage(id));
+        }
+
+        private void Presence_Changed(bool isOnline)
+        {
+            presenceText.Text = Meta.Presence.GetStatusText(User, Community);
         }
 
         /// <summary>

@@ -80,6 +80,8 @@ namespace Armour {
             Meta.Connect.KMSError += Connect_KMSError;
             Meta.Connect.ProvisioningDataAvailable += Connect_ProvisioningDataAvailable;
             Meta.Notifications.NotificationsUnavailable += Notifications_NotificationsUnavailable;
+            Meta.Calls.CallListChanged += Calls_CallListChanged;
+            Calls_CallListChanged();
 
             // Timers
 
@@ -618,6 +620,12 @@ namespace Armour {
         }
 
         #endregion
+
+        // The Calls tab shows the number of missed calls not seen yet
+        void Calls_CallListChanged() {
+            var missed = Meta.Core.CallLog.GetMissedCallCount();
+            callsTab.Header = missed > 0 ? $"Calls ({missed})" : "Calls";
+        }
 
         void Notifications_NotificationsUnavailable() {
             if(!Meta.Settings.DoNotShowShortcutWarning) {

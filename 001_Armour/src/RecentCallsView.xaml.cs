@@ -72,6 +72,17 @@ namespace Armour
             }
         }
 
+        /// <summary>
+        /// A row shows the caller's name, the kind of call, its time and its duration.
+        /// </summary>
+        private void CallText_Loaded(object sender, RoutedEventArgs e)
+        {
+            var text = sender as TextBlock;
+            var call = text?.DataContext as CallInfo;
+            if (call != null)
+                text.Text = $"{Meta.Lookup.Resolve(call.User)}\n{CallHelper.Describe(call)}, {DateTimeHelper.GetPrettyTimestamp(call.Timestamp)}, {TimeSpan.FromSeconds(call.Duration):h\\:mm\\:ss}";
+        }
+
         private void Tools_Click(object sender, RoutedEventArgs e)
         {
             var btn = sender as Button;
