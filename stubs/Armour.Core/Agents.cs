@@ -727,14 +727,33 @@ namespace Armour.Core
         }
 
         /// <summary>
-        /// Joins a room the user is invited to (see JoinRoom).
+        /// Joins a room the user is invited to (see JoinRoom), stores the "joined" event message
+        /// from the user and raises OnRoomMessage for it.
         /// </summary>
         public void AcceptRoomInvitation(string roomName)
         {
-            if (rooms.GetRoom(roomName)?.Status == RoomStatus.Invited)
+            var self = engine.User;
+            if (!IsConnected || self == null || rooms.GetRoom(roomName)?.Status != RoomStatus.Invited)
             {
-                JoinRoom(roomName, null);
+                return;
             }
+            JoinRoom(roomName, null);
+
+            var message = new RoomMessage
+            {
+                UID = Guid.NewGuid().ToString(),
+                RoomName = roomName,
+                User = self,
+                IsRead = true,
+                MimeType = "text/info_joined",
+                Timestamp = Engine.Now(),
+                State = MessageState.Sent
+            };
+            lock (engine.Sync)
+            {
+                rooms.StoreMessage(message);
+            }
+            Engine.Answer(() => engine.Handler.RaiseRoomMessage(roomName, message.UID));
         }
 
         /// <summary>
@@ -1111,11 +1130,17 @@ namespace Armour.Core
         }
 
         /// <summary>
-        /// The cameras this engine can capture from. It has no media stack, so there are none.
+        /// The cameras this engine can capture from. It has no real ones; with includeVirtual it
+        /// lists two stand-in virtual cameras (DeviceID 0 and 1).
         /// </summary>
         public List<CaptureDeviceInfo> GetCaptureDevices(bool includeVirtual)
         {
-            return new List<CaptureDeviceInfo>();
+            var devices = new List<CaptureDeviceInfo>();
+            for (int i = 0; includeVirtual && i < 2; i++)
+            {
+                devices.Add(new CaptureDeviceInfo { DeviceID = i, Name = "Virtual camera " + (i + 1) });
+            }
+            return devices;
         }
 
         /// <summary>

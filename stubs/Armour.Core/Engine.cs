@@ -1,6 +1,7 @@
 // Stand-in for the core engine (Armour.Core.dll): the state its wrappers share, and its crypto.
-// There is no network: the stores live in memory, and only the storage key check and the
-// bootstrap data (encrypted with the storage key) are kept in files under the private path.
+// There is no network: the stores live in memory, and only the storage key check, the
+// bootstrap data (encrypted with the storage key) and the KMS's communities (plain text) are kept
+// in files under the private path.
 
 using System;
 using System.IO;
@@ -21,6 +22,8 @@ namespace Armour.Core
     internal sealed class Engine
     {
         private const string BootstrapFile = "bootstrap.dat";
+
+        private const string CommunitiesFile = "communities.txt";
 
         // The engine of the running mediator, for the records that ask whether a user is the user
         // the engine runs for.
@@ -68,13 +71,28 @@ namespace Armour.Core
             return self != null && user != null && self == user;
         }
 
-        // Once bootstrapped, the KMS answers for any community: an ordinary one, where the user
-        // is no admin.
+        // Once bootstrapped, the KMS answers for any community from the communities file, read on
+        // each call: a line "<community> <type> <role>" each (case-insensitive). A community it
+        // does not list, the empty one included, is an ordinary one, where the user is no admin.
         internal CommunityDetails GetCommunityDetails(string community)
         {
-            if (User == null || string.IsNullOrEmpty(community))
+            if (User == null)
             {
                 return null;
+            }
+            string path = Path.Combine(PrivatePath, CommunitiesFile);
+            if (!string.IsNullOrEmpty(community) && System.IO.File.Exists(path))
+            {
+                foreach (string line in System.IO.File.ReadAllLines(path))
+                {
+                    string[] fields = line.Split((char[])null, StringSplitOptions.RemoveEmptyEntries);
+                    if (fields.Length == 3 && string.Equals(fields[0], community, StringComparison.OrdinalIgnoreCase)
+                        && Enum.TryParse(fields[1], true, out CommunityDetails.CommunityType type)
+                        && Enum.TryParse(fields[2], true, out CommunityDetails.CommunityRole role))
+                    {
+                        return new CommunityDetails { Type = type, Role = role };
+                    }
+                }
             }
             return new CommunityDetails { Type = CommunityDetails.CommunityType.Standard, Role = CommunityDetails.CommunityRole.User };
         }

@@ -142,7 +142,8 @@ namespace Armour.Core
         }
 
         /// <summary>
-        /// The details of a community the KMS knows; null for others.
+        /// The details of a community as the communities file lists it; an unlisted one is ordinary
+        /// (Standard, User). Null before the bootstrap.
         /// </summary>
         public CommunityDetails getCommunityDetails(string community)
         {
@@ -232,7 +233,7 @@ namespace Armour.Core
 
         /// <summary>
         /// Whether the community is a known gateway (Internet) community; isMatch tells whether
-        /// the KMS knows the community at all.
+        /// the KMS answered at all (not before the bootstrap).
         /// </summary>
         public bool IsGatewayCommunity(string community, out bool isMatch)
         {

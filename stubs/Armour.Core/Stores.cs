@@ -123,8 +123,8 @@ namespace Armour.Core
 
         /// <summary>
         /// Sets each contact's type from its community: an admin of a system community is System,
-        /// "1" or "1+..." in an Internet community is a Gateway, a user of another known community
-        /// is AAC, and a user of a community the KMS does not know is Normal.
+        /// "1" or "1+..." in an Internet community is a Gateway, a user of any other community
+        /// is AAC, and before the bootstrap, when the KMS knows no community, a contact is Normal.
         /// </summary>
         public void UpdateContactsType()
         {

@@ -17,19 +17,22 @@ namespace Armour.Tests
         public const string User = "447700900001";
         public const string Community = "armour.test";
 
+        // The engine's private path (the client's Core folder) of the last start.
+        public static string Folder { get; private set; }
+
         public static void Start(bool provisioned = true)
         {
             // No UI thread here: the managers raise their events on the threads that report them
             SynchronizationContext.SetSynchronizationContext(null);
 
-            string folder = Path.Combine(Path.GetTempPath(), "armour-client-" + Guid.NewGuid().ToString("N"));
-            Directory.CreateDirectory(folder);
+            Folder = Path.Combine(Path.GetTempPath(), "armour-client-" + Guid.NewGuid().ToString("N"));
+            Directory.CreateDirectory(Folder);
 
             Meta.Settings = new SettingsManager();
             Meta.Lookup = new ContactsLookup();
             Meta.Updates = new UpdateManager();
             Meta.Core = new Meta.CoreReferences();
-            Meta.Core.Start(folder);
+            Meta.Core.Start(Folder);
             Meta.Connect = new ConnectionManager();
             Meta.Calls = new CallManager();
             Meta.Messages = new MessageManager();

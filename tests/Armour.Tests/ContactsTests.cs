@@ -1,4 +1,5 @@
 using System.Collections.Generic;
+using System.IO;
 using System.Linq;
 using Armour.CliServices;
 using Armour.Data;
@@ -68,6 +69,24 @@ namespace Armour.Tests
             Assert.Equal(ContactType.Gateway, Resolve("1+447700900123", CommunityDetails.CommunityType.Internet, CommunityDetails.CommunityRole.User));
             Assert.Equal(ContactType.AAC, Resolve("12", CommunityDetails.CommunityType.Internet, CommunityDetails.CommunityRole.User));
             Assert.Equal(ContactType.AAC, Resolve("1", CommunityDetails.CommunityType.Standard, CommunityDetails.CommunityRole.Admin));
+        }
+
+        [Fact]
+        public void ContactTypeFollowsTheCommunitiesFile()
+        {
+            Client.Start();
+            File.WriteAllText(Path.Combine(Client.Folder, "communities.txt"), "gateway.test Internet User\n");
+            var service = new CliContactsService();
+            ContactType Resolve(string community)
+            {
+                // As EditContactViewModel.SaveContact does
+                var contact = new Contact(0) { User = new User("1", community) };
+                service.ResolveContactType(ref contact, new CliKmsService().GetCommunityDetails(contact.User.Community));
+                return contact.Type;
+            }
+
+            Assert.Equal(ContactType.Gateway, Resolve("gateway.test"));
+            Assert.Equal(ContactType.AAC, Resolve(Client.Community));
         }
     }
 }
