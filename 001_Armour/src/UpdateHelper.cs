@@ -14,7 +14,7 @@ namespace Armour
         /// The public key that update packages are signed with (RSA, SHA-256, PKCS #1), in the XML
         /// form <see cref="CryptoHelper.VerifyHash" /> loads.
         /// </summary>
-        private const string UpdateSigningPublicKey = "<RSAKeyValue><Modulus>yWKgj26DqhyBjMad9Du2SCz4Ki1QDYOlOTpB1AKU0gnGelOhiTCj/4Z3YCXgC8JE3HVXfAxD7FM7fMaIwf42f+0wDe2RV6ipMokrxCDicYNeACFUgzV+m0uXkEHLi25xc9fdS8qW9s6QFxnmFjzhnVQBA8NSO/c/A/Gi/o1UgvMi/Z9U9uzwHk5aqQP25k73rsN4F52IuaLAVl3M9uwX0sMPfaTxgCVMi2KyA5aHAS6Jc7hUS1U/di4sJtm9UnnROIcFAk/eJMLs4AiBph2Ra/hZZUGbknWsWNIKeVVXDfcdpn0souIS/+KTyAxhwAY2EIyxu1Z7loZ8z32sQYJLOw==</Modulus><Exponent>AQAB</Exponent></RSAKeyValue>";
+        private const string UpdateSigningPublicKey = "<RSAKeyValue><Modulus>vFmd8xwHsuhvTXnrIjf2W1znha4fjIcExtvd9eJz73QMtBaBjkxYZ14OCS2PZgbz/DHFRamRYrGj6bmJKDVSraLpuZj43pF3HOJgcF9/ac5UpmlAgvJZrzpusjQummCN7vQ4Mrah1GitjMC8GUN4Li2HQigs6/CtETYSWkGirAsGY4F44yMjgeYjsczwdyX56OKA7YyLL2Ke/QEitxNKUIrdwGxAICKCjS0r0/ozC5gbe3JlkylrOLWLNnO4vpRmjiItZeSDK/byR6OBADIhcl3RpRqkvb+x2Ii5wvJYmXg+TvNkm1/7Mdx9wo+HuP+4g7Xj27Z3wbY0CcGGydKipw==</Modulus><Exponent>AQAB</Exponent></RSAKeyValue>";
 
         #endregion
 

@@ -36,13 +36,16 @@ namespace Armour.Tests
             lock (Files) Files[path] = Encoding.UTF8.GetBytes(text.Replace("{base}", BaseUri));
         }
 
-        // An update feed naming one package for every version given.
+        // The signature of ArmourInstaller.exe in the tests (the stand-in package as built once), made with the private half of the key in UpdateHelper.
+        public const string PackageSignature = "jmoi4BOrphokkOjlRK1GiWC/lsGrrwU2D9OcBnWxzXaYgR+3A7P7UGtq2OZPGfJIZWQjpesGunN9MwHYS3P05MAazGlmCq/CAn+6/mIB0BSMoBuBW36lnSOJUctMf/Edg56K+xzo5jmquhx2EKolgIXPHgHb1lf00tAB19Mpvhh+EC311ZntusWFbJ0Uu9oVtiWnrb6Yc+Z9txqgkB4QwxnV4IXjSVXVc/M4TXbdaSmRFiw9M8pfs68b5bwHFzmBgeij01sT5IiEjSOC06+pKzGpkn8fYfK0lqklNkPbDiw/Y2rJ7aCuIe10PWXNxp8+8oi4Kq/PbDBfjrdABMB4uQ==";
+
+        // An update feed naming one signed package for every version given.
         public static string Feed(params string[] versions)
         {
             var entries = new List<string>();
             foreach (var version in versions)
             {
-                entries.Add("{\"version\":\"" + version + "\",\"package32\":\"{base}package.exe\",\"package64\":\"{base}package.exe\"}");
+                entries.Add("{\"version\":\"" + version + "\",\"package32\":\"{base}package.exe\",\"package64\":\"{base}package.exe\",\"sign32\":\"" + PackageSignature + "\",\"sign64\":\"" + PackageSignature + "\"}");
             }
             return "{\"updates\":[" + string.Join(",", entries) + "]}";
         }

@@ -8,7 +8,7 @@ namespace Armour.Tests
     {
         // A package and its signature made with the private half of the key in UpdateHelper.
         private const string Package = "Armour Desktop test package";
-        private const string Signature = "N4HHSP91vmz1qhcLWwjl9gC7bGhLSwnMZVKf/j6lpnl/MkJFUjQCqXnsBUBROGXsvrcLFP8BxQ22VMRhXhXJpeW4DalyGKCRq1v2Qn8ZlR0cjMgmfmj7Jim1nj7V1I0HRFiHzwBKtkt2aKmomCJP9eokwKv8yPJLIYx/oDZ/4cdNWuW3ms8Voy1Bcz7xLPoBhe2cUOXi2PZSddH/coewJRzB83ApP2oyJk/iYkib4BrCOahNG7KhZb8YIuNWmBb/jfNDwjII0FVsHvWKnXtZXqNTQUacYAO2iH7MHwuoXbgZj+0uNoPg0ifkothqRt5c9sKwHbjKb+zMPsXzm+6WKA==";
+        private const string Signature = "IQp6lHaz8OP8LYfzna8u5wSrVgAF6E+0jEdWl+W3fTMgiRxCqMwKfTuwzV2bkp0E0nVuRfXlCf5PHb5vbLfhIRCTlGzz+NFKNPeTV29fA8VJjzbYF9bAkD3SZnJkst3qVGAC0teo7v7AbAfRsw6SkLBpH1RUuR6XuAla8wmp9ILHlS5p1WLTKP+gfs6Z1amAjM8+S+wITjr1Q3/Lz0bXOd8PVNZLOIpko5/5cENBrjhrQ1Nrk40C7Nlo/9roIyZVAtP93XME50BVba4NLqsz1J0MCUv4WbV59fyqDWvbxjkmxzDKbQFLiARG78hvoRU/eIaOAakXAIAeoo/Zx8M7pw==";
 
         [Fact]
         public void OnlyTheSignedPackagePassesValidation()

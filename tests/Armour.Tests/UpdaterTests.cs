@@ -55,6 +55,31 @@ namespace Armour.Tests
         }
 
         [Fact]
+        public void PackageWithoutItsSignatureIsNotStarted()
+        {
+            using (var server = new FeedServer())
+            {
+                server.SetText("test.json", FeedServer.Feed("9.9.9.9").Replace(FeedServer.PackageSignature, ""));
+
+                string output = RunUpdater(server, "test", out _);
+
+                Assert.Contains("Validation of downloaded file failed!", output);
+                Assert.DoesNotContain("Starting the installer...", output);
+            }
+        }
+
+        [Fact]
+        public void FeedThatCannotBeReadIsAFailedCheck()
+        {
+            using (var server = new FeedServer())
+            {
+                server.SetText("test.json", "<html>Bad gateway</html>");
+
+                Assert.Contains("Checking for updates failed!", RunUpdater(server, "test", out _));
+            }
+        }
+
+        [Fact]
         public void OlderOrEqualVersionsGiveNoUpdate()
         {
             using (var server = new FeedServer())

@@ -3,6 +3,7 @@ using System.ComponentModel;
 using System.Diagnostics;
 using System.IO;
 using System.Net;
+using System.Runtime.Serialization;
 using System.Runtime.Serialization.Json;
 using System.Text;
 using System.Threading;
@@ -27,6 +28,11 @@ namespace Armour
         /// Checks if the download failed or was cancelled.
         /// </summary>
         private static bool isDownloadFailed = false;
+
+        /// <summary>
+        /// Checks if the update feed could not be fetched or read.
+        /// </summary>
+        private static bool isCheckFailed = false;
 
         /// <summary>
         /// To optimise console messages, this keeps log of percentages for the download process.
@@ -105,6 +111,14 @@ namespace Armour
                 // Try to rename the file
                 if (File.Exists(downloadFile))
                 {
+                    // Only a package signed with the update key is started
+                    if (!UpdateHelper.ValidateDownload(downloadFile, Environment.Is64BitProcess ? update.Signature64 : update.Signature32))
+                    {
+                        Console.WriteLine("Validation of downloaded file failed!");
+                        Console.WriteLine();
+                        return;
+                    }
+
                     string tempFile = Path.Combine(Path.GetDirectoryName(downloadFile), Path.GetFileNameWithoutExtension(downloadFile) + ".exe");
                     try
                     {
@@ -126,8 +140,8 @@ namespace Armour
             }
             else
             {
-                // No updates available
-                Console.WriteLine("No updates found!");
+                // No updates available, or the feed could not be had
+                Console.WriteLine(isCheckFailed ? "Checking for updates failed!" : "No updates found!");
             }
         }
 
@@ -193,7 +207,7 @@ namespace Armour
         private static Update CheckForUpdates()
         {
             var feed = GetUpdateFeed();
-            if (feed != null)
+            if (feed?.Updates != null)
                 return feed.FindNewestUpdate(new Version(Shared.Data.Version));
             return null;
         }
@@ -221,17 +235,25 @@ namespace Armour
             }
             catch
             {
-                // Silent error
+                isCheckFailed = true;
                 jsonData = null;
             }
 
             // Convert object
             if (!string.IsNullOrWhiteSpace(jsonData))
             {
-                var serialiser = new DataContractJsonSerializer(typeof(UpdateFeed));
-                using (var ms = new MemoryStream(Encoding.UTF8.GetBytes(jsonData)))
+                try
                 {
-                    feed = serialiser.ReadObject(ms) as UpdateFeed;
+                    var serialiser = new DataContractJsonSerializer(typeof(UpdateFeed));
+                    using (var ms = new MemoryStream(Encoding.UTF8.GetBytes(jsonData)))
+                    {
+                        feed = serialiser.ReadObject(ms) as UpdateFeed;
+                    }
+                }
+                catch (SerializationException)
+                {
+                    isCheckFailed = true;
+                    feed = null;
                 }
             }
 
