@@ -30,8 +30,8 @@ namespace Armour
         }
 
         /// <summary>
-        /// Repeated calls while recording are ignored. If Init fails, the recorder is dropped so a
-        /// later Start can try again.
+        /// Repeated calls while recording are ignored. If Init fails, the recorder is disposed and
+        /// dropped so a later Start can try again.
         /// </summary>
         public async void Start()
         {
@@ -47,6 +47,7 @@ namespace Armour
                 }
                 else
                 {
+                    recorder.Dispose();
                     recorder = null;
                 }
             }

@@ -217,9 +217,10 @@ namespace Armour
 
             // Bootstrap settings
 
-            BootstrapSettings bs;
-            // GetSettings can leave bs null, in which case the bootstrap section is omitted.
-            Meta.Core.BSS.GetSettings(out bs);
+            BootstrapSettings bs = null;
+            // GetSettings can leave bs null, and there is no BSS before the core is initialised; in
+            // either case the bootstrap section is omitted.
+            Meta.Core?.BSS?.GetSettings(out bs);
             if (bs != null)
             {
                 data.AppendLine();

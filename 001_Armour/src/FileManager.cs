@@ -532,7 +532,13 @@ namespace Armour
 				Meta.Log(string.Format(@"Updating download URI for message {0}", message.ID));
 				string uri = federatedDownloadURIs[message.ID];
                 Core.File file = (room ? Meta.Core.Rooms.FindRoomFile(message.ID) : Meta.Core.Messages.FindFile(message.ID));
-				Meta.Core.Messages.AddFile(message.ID, uri, file.Crypto);
+				if (file != null)
+				{
+					if (room)
+						Meta.Core.Rooms.AddRoomFile(message.ID, uri, file.Crypto);
+					else
+						Meta.Core.Messages.AddFile(message.ID, uri, file.Crypto);
+				}
 				federatedDownloadURIs.Remove(message.ID);
 			}
 
@@ -576,7 +582,7 @@ namespace Armour
 
 			// A timed burn is scheduled only after the file has arrived, so the lifetime counts
 			// from when the attachment is available.
-			if (message.MessageType == MessageType.Ephemeral && message.BurnMode == MessageBurnMode.Timed)
+			if (success && message.MessageType == MessageType.Ephemeral && message.BurnMode == MessageBurnMode.Timed)
 			{
 				Meta.Messages.ScheduleMessageBurn(message);
 			}

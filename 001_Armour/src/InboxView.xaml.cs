@@ -192,7 +192,7 @@ namespace Armour
                         // Mark as unread
                         markUnread = entry.ShowMarkAsUnread;
                         // Remove group
-                        removeRoom = ((entry.IsRoom) && ((entry.Room == null) || (entry.Room.Status != RoomStatus.Deleted_Closed)));
+                        removeRoom = ((entry.IsRoom) && (entry.Room != null) && (entry.Room.Status != RoomStatus.No_Response));
                     }
                 }
                 else

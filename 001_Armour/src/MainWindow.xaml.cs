@@ -690,9 +690,9 @@ namespace Armour {
         }
 
         private void PersistState() {
-            // Bounds are not saved while maximised, so the next start uses the last normal size.
-            // Values are truncated, e.g. 412.7 becomes 412.
-            if(WindowState != WindowState.Maximized) {
+            // Bounds are not saved while maximised or minimised, so the next start uses the last
+            // normal size and position. Values are truncated, e.g. 412.7 becomes 412.
+            if(WindowState == WindowState.Normal) {
                 Meta.Settings.MainWindowState.X = (int)this.Left;
                 Meta.Settings.MainWindowState.Y = (int)this.Top;
                 Meta.Settings.MainWindowState.Width = (int)this.ActualWidth;

@@ -663,7 +663,10 @@ namespace Armour
         {
             lock (sync)
             {
-                return roomMessageHandlers.TryGetValue(roomName, out var subscribers) && subscribers != null;
+                // The chat list follows every room it lists, so only another subscriber (an open
+                // group window) counts
+                return roomMessageHandlers.TryGetValue(roomName, out var subscribers) && subscribers != null
+                    && subscribers.GetInvocationList().Any(d => !(d.Target is MVVM.ViewModels.ChatListViewModel));
             }
         }
 

@@ -288,6 +288,9 @@ namespace Armour
                 this.loggingInternal = null;
                 this.kmsInternal = null;
                 this.bssInternal = null;
+                this.cmdInternal = null;
+                this.gddInternal = null;
+                this.bootstrapVersion = null;
             }
 
             // Basic validation
@@ -687,8 +690,8 @@ namespace Armour
             // Setup folders
             Meta.SetupEnvironment();
 
-            // Setup logging
-            Meta.SetupLogger();
+            // Setup logging; it is routed to the core once the core logging starts (Load)
+            Meta.SetupLogger(false);
 
             // Set up server managers before the core start
             Meta.Settings = new SettingsManager();

@@ -92,8 +92,6 @@ namespace Armour
                 // trimmed label, e.g. "  Team " becomes "Team".
                 string roomName = StringHelper.RandomStringLower(32);
 
-                Meta.Core.XMPP.JoinRoom(roomName, groupNameBox.Text.Trim());
-
                 List<RoomParticipant> participants = new List<RoomParticipant>();
 
                 foreach (Contact contact in selectedContacts)
@@ -132,8 +130,11 @@ namespace Armour
 
                 participants.Add(self);
 
-                // OnRoomCreated reads these stored participants by room name to send the invites.
+                // OnRoomCreated reads these stored participants by room name to send the invites,
+                // so they are stored before the room is joined.
                 Meta.Core.Rooms.AddRoomParticipants(participants);
+
+                Meta.Core.XMPP.JoinRoom(roomName, groupNameBox.Text.Trim());
             }
         }
 

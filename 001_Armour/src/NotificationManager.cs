@@ -149,12 +149,12 @@ namespace Armour
             {
                 message.Append("to " + Meta.Lookup.Resolve(user) + " ");
             }
-            // The sentence reads "...sent [to name ]be processed...", joining the fragments in
-            // this order.
-            message.Append("be processed by the receiver.");
+            // The sentence reads "...sent [to name ]cannot be processed...", joining the fragments
+            // in this order.
+            message.Append("cannot be processed by the receiver.");
             if (isTimestampFailed)
             {
-                message.Append("This may be happening because either your or the receiver's device has the time set incorrectly.");
+                message.Append(" This may be happening because either your or the receiver's device has the time set incorrectly.");
             }
             toaster.ShowText(
                 caption: "Message cannot be processed",

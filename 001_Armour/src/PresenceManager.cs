@@ -22,7 +22,8 @@ namespace Armour
 
         /// <summary>
         /// Keyed by "user_community", for example "123_abc"; the same key shape is used in every
-        /// lookup here.
+        /// lookup here. Core events change it on their own thread while the UI reads it, so it is
+        /// used under its own lock.
         /// </summary>
         private readonly Dictionary<string, ContactStateData> contacts;
 
@@ -51,9 +52,12 @@ namespace Armour
         public bool IsOnline(string user, string community)
         {
             // Untracked contacts report offline.
-            if (contacts.TryGetValue($"{user}_{community}", out ContactStateData state))
+            lock (contacts)
             {
-                return state.IsOnline;
+                if (contacts.TryGetValue($"{user}_{community}", out ContactStateData state))
+                {
+                    return state.IsOnline;
+                }
             }
             return false;
         }
@@ -63,9 +67,12 @@ namespace Armour
         /// </summary>
         public DateTime? GetLastSeen(string user, string community)
         {
-            if (contacts.TryGetValue($"{user}_{community}", out ContactStateData state))
+            lock (contacts)
             {
-                return state.LastSeen;
+                if (contacts.TryGetValue($"{user}_{community}", out ContactStateData state))
+                {
+                    return state.LastSeen;
+                }
             }
             return null;
         }
@@ -198,33 +205,36 @@ namespace Armour
         {
             var key = $"{user.URI}_{user.Community}";
 
-            if (contacts.TryGetValue(key, out ContactStateData state))
+            lock (contacts)
             {
-                // Last seen is stamped only on an online-to-offline transition.
-                if (state.IsOnline && !online)
+                if (contacts.TryGetValue(key, out ContactStateData state))
                 {
-                    // Note the user has recently gone offline
-                    state.LastSeen = DateTime.Now;
-                }
+                    // Last seen is stamped only on an online-to-offline transition.
+                    if (state.IsOnline && !online)
+                    {
+                        // Note the user has recently gone offline
+                        state.LastSeen = DateTime.Now;
+                    }
 
-                // Record present state
-                state.IsOnline = online;
-            }
-            else
-            {
-                // New contact to track
-                var newState = new ContactStateData
-                {
-                    IsOnline = online
-                };
-                // A contact first seen as offline gets the current time as an approximate last
-                // seen.
-                if (!online)
-                {
-                    // Note the user was online
-                    newState.LastSeen = DateTime.Now;
+                    // Record present state
+                    state.IsOnline = online;
                 }
-                contacts[key] = newState;
+                else
+                {
+                    // New contact to track
+                    var newState = new ContactStateData
+                    {
+                        IsOnline = online
+                    };
+                    // A contact first seen as offline gets the current time as an approximate last
+                    // seen.
+                    if (!online)
+                    {
+                        // Note the user was online
+                        newState.LastSeen = DateTime.Now;
+                    }
+                    contacts[key] = newState;
+                }
             }
 
             // Notify App And External (Local) UI Consumers
@@ -241,32 +251,38 @@ namespace Armour
         private void CoreHandler_OnContactList(List<XmppContact> list)
         {
             // Reset the list on XMPP connection. List is always the full list of available contacts.
-            contacts.Clear();
-            foreach (var item in list)
+            lock (contacts)
             {
-                var localContact = Meta.Contacts.HasContact(item.User.URI, item.User.Community);
-                if (localContact)
+                contacts.Clear();
+                foreach (var item in list)
                 {
-                    contacts[item.User.URI + "_" + item.User.Community] = new ContactStateData();
-                }
-                else
-                {
-                    // Server-side contacts with no local match are unsubscribed to trim the server
-                    // list.
-                    this.Remove(item.User);
+                    var localContact = Meta.Contacts.HasContact(item.User.URI, item.User.Community);
+                    if (localContact)
+                    {
+                        contacts[item.User.URI + "_" + item.User.Community] = new ContactStateData();
+                    }
+                    else
+                    {
+                        // Server-side contacts with no local match are unsubscribed to trim the server
+                        // list.
+                        this.Remove(item.User);
+                    }
                 }
             }
         }
 
         private void CoreHandler_OnContactLastSeen(UserData user, int seconds)
         {
-            if (contacts.TryGetValue(user.URI + "_" + user.Community, out ContactStateData state))
+            lock (contacts)
             {
-                // seconds is an offset back from now; 90 seconds gives a time one and a half
-                // minutes ago.
-                state.LastSeen = DateTime.Now - TimeSpan.FromSeconds(seconds);
-                // Notify App And External (Local) UI Consumers
-                App.Self.Dispatcher.InvokeAsync(() => { this.Updated?.Invoke(); });
+                if (contacts.TryGetValue(user.URI + "_" + user.Community, out ContactStateData state))
+                {
+                    // seconds is an offset back from now; 90 seconds gives a time one and a half
+                    // minutes ago.
+                    state.LastSeen = DateTime.Now - TimeSpan.FromSeconds(seconds);
+                    // Notify App And External (Local) UI Consumers
+                    App.Self.Dispatcher.InvokeAsync(() => { this.Updated?.Invoke(); });
+                }
             }
         }
 
@@ -276,15 +292,18 @@ namespace Armour
             {
                 // Refresh all subscriber notifications
                 // NOTE: Subscribers should wait for XMPP to resume and connectivity to be confirmed before recovering actual status again
-                foreach (var item in contacts)
+                lock (contacts)
                 {
-                    // Only contacts that were online are marked offline and notified, so
-                    // already-offline times are kept.
-                    if (item.Value.IsOnline)
+                    foreach (var item in contacts)
                     {
-                        item.Value.IsOnline = false;
-                        item.Value.LastSeen = DateTime.Now;
-                        NotifyPresenceSubscribers(item.Key, false);
+                        // Only contacts that were online are marked offline and notified, so
+                        // already-offline times are kept.
+                        if (item.Value.IsOnline)
+                        {
+                            item.Value.IsOnline = false;
+                            item.Value.LastSeen = DateTime.Now;
+                            NotifyPresenceSubscribers(item.Key, false);
+                        }
                     }
                 }
 
@@ -296,9 +315,12 @@ namespace Armour
         private void NotifyPresenceSubscribers(string subscriberID, bool isOnline)
         {
             // Callbacks run on the UI thread; keys with no subscribers are ignored.
-            if (presenceHandlers.TryGetValue(subscriberID, out var subscribers))
+            lock (presenceHandlers)
             {
-                App.Self.Dispatcher.InvokeAsync(() => { subscribers?.Invoke(isOnline); });
+                if (presenceHandlers.TryGetValue(subscriberID, out var subscribers))
+                {
+                    App.Self.Dispatcher.InvokeAsync(() => { subscribers?.Invoke(isOnline); });
+                }
             }
         }
 
@@ -307,7 +329,10 @@ namespace Armour
         /// </summary>
         private bool IsTracked(string user, string community)
         {
-            return contacts.ContainsKey($"{user}_{community}");
+            lock (contacts)
+            {
+                return contacts.ContainsKey($"{user}_{community}");
+            }
         }
 
         // DEPRECATED
@@ -324,11 +349,14 @@ namespace Armour
         {
             var key = $"{number}_{community}";
 
-            presenceHandlers.TryGetValue(key, out var subscribers);
-            // Delegate += on null yields just the callback, so the first subscriber needs no
-            // special case.
-            subscribers += callback;
-            presenceHandlers[key] = subscribers;
+            lock (presenceHandlers)
+            {
+                presenceHandlers.TryGetValue(key, out var subscribers);
+                // Delegate += on null yields just the callback, so the first subscriber needs no
+                // special case.
+                subscribers += callback;
+                presenceHandlers[key] = subscribers;
+            }
         }
 
         /// <summary>
@@ -338,12 +366,15 @@ namespace Armour
         {
             var key = $"{number}_{community}";
 
-            if (presenceHandlers.TryGetValue(key, out var subscribers))
+            lock (presenceHandlers)
             {
-                subscribers -= callback;
-                // The emptied key stays in the dictionary with a null value;
-                // NotifyPresenceSubscribers tolerates null.
-                presenceHandlers[key] = subscribers;
+                if (presenceHandlers.TryGetValue(key, out var subscribers))
+                {
+                    subscribers -= callback;
+                    // The emptied key stays in the dictionary with a null value;
+                    // NotifyPresenceSubscribers tolerates null.
+                    presenceHandlers[key] = subscribers;
+                }
             }
         }
 

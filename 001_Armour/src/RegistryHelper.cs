@@ -67,6 +67,8 @@ namespace Armour
             {
                 res = new Random().Next();
                 RemoteRegKey.SetValue(res.ToString(), inputData);
+
+                RemoteRegKey.Close();
             }
 
             return res;
@@ -89,6 +91,8 @@ namespace Armour
                 {
                     RemoteRegKey.DeleteValue(id.ToString(), false);
                 }
+
+                RemoteRegKey.Close();
             }
             return res;
         }
@@ -112,6 +116,10 @@ namespace Armour
             catch
             {
                 res = defaultValue;
+            }
+            finally
+            {
+                RemoteRegKey?.Close();
             }
             return res;
         }

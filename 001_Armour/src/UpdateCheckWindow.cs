@@ -41,6 +41,13 @@ namespace Armour
 			Close();
 		}
 
+		protected override void OnClosed(EventArgs e)
+		{
+			base.OnClosed(e);
+			// Closing by the title bar button cancels too
+			isCancelled = true;
+		}
+
 		// ========================================================================
 		// PRIVATE METHODS
 
@@ -48,7 +55,7 @@ namespace Armour
 		{
 			var update = Meta.Updates.CheckForUpdates();
 			// Cancel only sets this flag. The running check is not interrupted, and a cancelled
-			// worker shows nothing once the check returns.
+			// worker shows nothing once the check returns, nor after the pause below.
 			if (isCancelled) { return; }
 
 			if (update != null)
@@ -56,6 +63,7 @@ namespace Armour
 				Thread.Sleep(1000);
 				App.Self.Dispatcher?.Invoke(new Action(() =>
 				{
+					if (isCancelled) { return; }
 					Close();
 					var updateWindow = new UpdateWindow(update);
 					updateWindow.Show();
@@ -66,6 +74,7 @@ namespace Armour
 				Thread.Sleep(500);
 				App.Self.Dispatcher?.Invoke(new Action(() =>
 				{
+					if (isCancelled) { return; }
 					Close();
 					MessageBox.Show("No updates found!", Meta.AppName, MessageBoxButton.OK, MessageBoxImage.Asterisk);
 				}));

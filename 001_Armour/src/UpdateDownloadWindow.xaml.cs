@@ -102,8 +102,9 @@ namespace Armour
         protected override void OnClosed(EventArgs e)
         {
             base.OnClosed(e);
-            // Disposing while a transfer is running is skipped, so the pending completion callback
-            // still has a live client.
+            // A running transfer is cancelled, and disposing is left to its completion callback,
+            // which still needs a live client.
+            web.CancelAsync();
             if (!web.IsBusy) {
                 web.Dispose();
             }
@@ -166,6 +167,12 @@ namespace Armour
                         Meta.Settings.EnqueueForDeletion(targetFileName);
                     }
                 }
+            }
+            else if (e.Cancelled) {
+                // Cancelled by the user or by closing the window: the partial file is removed and
+                // the client is no longer needed.
+                FileHelper.DeleteOrEnqueueForDeletion(targetFileName);
+                web.Dispose();
             }
         }
 

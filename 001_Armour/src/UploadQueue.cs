@@ -60,11 +60,15 @@ namespace Armour
             if (this.cancellation == null)
             {
                 this.cancellation = new CancellationTokenSource();
-                // Clears signals left from Stop or from an earlier connection, so they cannot
-                // release the new runner early.
-                this.queueSentEvent.Reset();
-                this.queueAddedEvent.Reset();
-                Task.Run(() => this.QueueRunner(cancellation.Token));
+                // The new runner gets new signals, so signals left from Stop or from an earlier
+                // connection cannot release it early, and a runner still waking from Stop keeps
+                // its own and cannot take the new runner's.
+                this.queueSentEvent = new AutoResetEvent(false);
+                this.queueAddedEvent = new AutoResetEvent(false);
+                var token = this.cancellation.Token;
+                var sentEvent = this.queueSentEvent;
+                var addedEvent = this.queueAddedEvent;
+                Task.Run(() => this.QueueRunner(token, sentEvent, addedEvent));
             }
         }
 
@@ -82,7 +86,7 @@ namespace Armour
             }
         }
 
-        void QueueRunner(CancellationToken cancel)
+        void QueueRunner(CancellationToken cancel, AutoResetEvent queueSentEvent, AutoResetEvent queueAddedEvent)
         {
             while (true)
             {
@@ -109,8 +113,8 @@ namespace Armour
                         {
                             // Blocks until OnSent confirms the upload or Stop wakes it, so only
                             // one upload is in flight at a time.
-                            this.queueSentEvent.WaitOne();
-                            this.queueSentEvent.Reset();
+                            queueSentEvent.WaitOne();
+                            queueSentEvent.Reset();
                             // A wake from Stop is not a confirmation, so the item is left at the
                             // head and sent again after reconnect.
                             if (cancel.IsCancellationRequested)
@@ -123,8 +127,8 @@ namespace Armour
                 }
                 else
                 {
-                    this.queueAddedEvent.WaitOne();
-                    this.queueAddedEvent.Reset();
+                    queueAddedEvent.WaitOne();
+                    queueAddedEvent.Reset();
                 }
             }
         }
@@ -160,6 +164,8 @@ namespace Armour
             {
                 if (disposing)
                 {
+                    // Cancels and wakes a running runner first
+                    this.Stop();
                     this.queueSentEvent.Dispose();
                     this.queueAddedEvent.Dispose();
                     this.cancellation?.Dispose();

@@ -250,15 +250,15 @@ namespace Armour.Interop
         }
 
         /// <summary>
-        /// The launch type here is "update" while the button arguments use "connfail", so a click
-        /// on the body and a click on Reconnect arrive with different types.
+        /// A click on the body arrives as "connfail" with no action, and a click on Reconnect with
+        /// the "reconnect" action.
         /// </summary>
         public static string ConnectionFailure(string title, string message)
         {
             title = EscapeXml(title);
             message = EscapeXml(message);
             var res = $@"
-<toast launch=""type=update"">
+<toast launch=""type=connfail"">
   <visual>
     <binding template=""ToastGeneric"">
       <text>{title}</text>

@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Linq;
 using Windows.UI.Notifications;
 using Windows.Data.Xml.Dom;
 using Windows.Foundation.Collections;
@@ -79,8 +80,9 @@ namespace Armour.Interop
         private int summaryCount;
 
         /// <summary>
-        /// Toasts shown by this instance and not yet activated; Stop and CancelCall hide them from
-        /// here.
+        /// Toasts shown by this instance and not yet activated or dismissed by the user; Stop and
+        /// CancelCall hide them from here. Activations and dismissals change it from the
+        /// notification thread, so it is used under its own lock.
         /// </summary>
         private List<ToastNotification> toasts = new List<ToastNotification>();
         private bool lastToastWasSummary;
@@ -106,6 +108,8 @@ namespace Armour.Interop
                 return;
             }
 
+            lock (toasts)
+            {
                 foreach (ToastNotification toast in toasts)
                 {
                     try
@@ -116,7 +120,7 @@ namespace Armour.Interop
                     {
                     }
                 }
-           
+            }
         }
 
         #region Toasters
@@ -132,7 +136,7 @@ namespace Armour.Interop
 
                 toast.Activated += Toast_Activated;
                 toast.Dismissed += Toast_Dismissed;
-                toasts.Add(toast);
+                lock (toasts) toasts.Add(toast);
 
                 this.notifier.Show(toast);
             }
@@ -149,7 +153,7 @@ namespace Armour.Interop
 
                 toast.Activated += Toast_Activated;
                 toast.Dismissed += Toast_Dismissed;
-                toasts.Add(toast);
+                lock (toasts) toasts.Add(toast);
 
                 this.notifier.Show(toast);
             }
@@ -166,7 +170,7 @@ namespace Armour.Interop
 
                 toast.Activated += Toast_Activated;
                 toast.Dismissed += Toast_Dismissed;
-                toasts.Add(toast);
+                lock (toasts) toasts.Add(toast);
 
                 this.notifier.Show(toast);
             }
@@ -183,7 +187,7 @@ namespace Armour.Interop
 
                 toast.Activated += Toast_Activated;
                 toast.Dismissed += Toast_Dismissed;
-                toasts.Add(toast);
+                lock (toasts) toasts.Add(toast);
 
                 this.notifier.Show(toast);
             }
@@ -198,7 +202,7 @@ namespace Armour.Interop
 
             toast.Activated += Toast_Activated;
             toast.Dismissed += Toast_Dismissed;
-            toasts.Add(toast);
+            lock (toasts) toasts.Add(toast);
 
             this.notifier.Show(toast);
         }
@@ -216,7 +220,7 @@ namespace Armour.Interop
 
             toast.Activated += Toast_Activated;
             toast.Dismissed += Toast_Dismissed;
-            toasts.Add(toast);
+            lock (toasts) toasts.Add(toast);
 
             this.notifier.Show(toast);
         }
@@ -233,7 +237,7 @@ namespace Armour.Interop
 
             toast.Activated += Toast_Activated;
             toast.Dismissed += Toast_Dismissed;
-            toasts.Add(toast);
+            lock (toasts) toasts.Add(toast);
 
             this.notifier.Show(toast);
         }
@@ -247,7 +251,7 @@ namespace Armour.Interop
 
             toast.Activated += Toast_Activated;
             toast.Dismissed += Toast_Dismissed;
-            toasts.Add(toast);
+            lock (toasts) toasts.Add(toast);
 
             this.notifier.Show(toast);
         }
@@ -261,7 +265,7 @@ namespace Armour.Interop
 
             toast.Activated += Toast_Activated;
             toast.Dismissed += Toast_Dismissed;
-            toasts.Add(toast);
+            lock (toasts) toasts.Add(toast);
 
             // Errors from Show are ignored here only; the other Show methods let them reach the
             // caller.
@@ -290,7 +294,7 @@ namespace Armour.Interop
 
             // Entering a new burst: a summary left from an earlier burst is removed from the
             // Action Center first, so the fresh one does not sit beside a stale count.
-            if (!lastToastWasSummary && ToastNotificationManager.History.GetHistory(SummaryToastTag).Count > 0)
+            if (!lastToastWasSummary && ToastNotificationManager.History.GetHistory(appID).Any(t => t.Tag == SummaryToastTag))
             {
                 ToastNotificationManager.History.Remove(SummaryToastTag);
             }
@@ -309,7 +313,7 @@ namespace Armour.Interop
 
                     toast.Activated += Toast_Activated;
                     toast.Dismissed += Toast_Dismissed;
-                    toasts.Add(toast);
+                    lock (toasts) toasts.Add(toast);
 
                     this.notifier.Show(toast);
                 }
@@ -324,7 +328,7 @@ namespace Armour.Interop
 
             toast.Activated += Toast_Activated;
             toast.Dismissed += Toast_Dismissed;
-            toasts.Add(toast);
+            lock (toasts) toasts.Add(toast);
 
             this.notifier.Show(toast);
         }
@@ -340,30 +344,40 @@ namespace Armour.Interop
 
             toast.Activated += Toast_Activated;
             toast.Dismissed += Toast_Dismissed;
-            toasts.Add(toast);
+            lock (toasts) toasts.Add(toast);
 
             this.notifier.Show(toast);
         }
 
         /// <summary>
         /// Iterates over a copy because the matching toasts are removed from the tracked list
-        /// inside the loop.
+        /// inside the loop. A toast the system has already removed may make Hide throw; it is
+        /// still untracked and the rest are hidden.
         /// </summary>
         public void CancelCall()
         {
-            if (toasts.Count > 0)
+            lock (toasts)
             {
-                var toastsToRemove = new List<ToastNotification>(toasts);
-                foreach (var toast in toastsToRemove)
+                if (toasts.Count > 0)
                 {
-                    if (toast.Tag == CallID)
+                    var toastsToRemove = new List<ToastNotification>(toasts);
+                    foreach (var toast in toastsToRemove)
                     {
-                        this.notifier.Hide(toast);
-                        toasts.Remove(toast);
+                        if (toast.Tag == CallID)
+                        {
+                            try
+                            {
+                                this.notifier.Hide(toast);
+                            }
+                            catch
+                            {
+                            }
+                            toasts.Remove(toast);
+                        }
                     }
-                }
 
-                toastsToRemove.Clear();
+                    toastsToRemove.Clear();
+                }
             }
         }
 
@@ -664,7 +678,7 @@ namespace Armour.Interop
         {
             try
             {
-                toasts.Remove(sender);
+                lock (toasts) toasts.Remove(sender);
             }
             catch
             {
@@ -682,12 +696,14 @@ namespace Armour.Interop
         }
 
         /// <summary>
-        /// Only user dismissals are reported; timeouts and app-initiated hides are not.
+        /// Only user dismissals are reported, and they stop tracking the toast; timeouts and
+        /// app-initiated hides are not.
         /// </summary>
         private void Toast_Dismissed(ToastNotification sender, ToastDismissedEventArgs args)
         {
             if (args.Reason == ToastDismissalReason.UserCanceled)
             {
+                lock (toasts) toasts.Remove(sender);
                 RaiseDismissal(sender.ExtractLaunchString());
             }
         }

@@ -78,8 +78,9 @@ namespace Armour.Services
             
             if (conserveAspectRatio)
             {
-                // Uses the smaller factor so the whole image fits inside width by height.
-                scaleY = scaleX = Math.Min(scaleX, scaleY);
+                // Uses the larger factor so the image covers width by height; CropImage then cuts
+                // the longer side to the square.
+                scaleY = scaleX = Math.Max(scaleX, scaleY);
             }
 
             return new TransformedBitmap(originalImage, new System.Windows.Media.ScaleTransform(scaleX, scaleY));

@@ -34,9 +34,9 @@ namespace Armour.MVVM.ViewModels
             Meta.Messages.RoomModified += Messages_RoomModified;
             Meta.Messages.RoomModifiedByUser += Messages_RoomModifiedByUser;
             Meta.Messages.UnreadMessagesChanged += Messages_UnreadMessagesChanged;
-            // Fetch only builds the list; single-message subscriptions are set up on the first
-            // Refresh, not here.
-            Fetch();
+            // The first Refresh builds the list from an empty one, so it subscribes to the
+            // single-message updates of every chat listed.
+            Refresh();
         }
         #endregion
 
