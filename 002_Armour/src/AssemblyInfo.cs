@@ -1,4 +1,3 @@
 using System.Reflection;
-using System.Runtime.CompilerServices;
 
-[assembly: System.Reflection.AssemblyVersion("5.6.1.0")]
+[assembly: AssemblyVersion("5.6.1.0")]

@@ -27,7 +27,7 @@ namespace Armour
             if (Updates.Count > 0)
             {
                 return Updates
-                    .Where((u,b) => u.Version > currentVersion)
+                    .Where(u => u.Version > currentVersion)
                     .OrderByDescending(u => u.Version)
                     .FirstOrDefault();
             }
