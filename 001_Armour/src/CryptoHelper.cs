@@ -39,13 +39,13 @@ namespace Armour
                 rsa.FromXmlString(publicKey);
 
                 //Create an RSAPKCS1SignatureDeformatter object and pass it the RSACryptoServiceProvider to transfer the public key
-                var f = new RSAPKCS1SignatureDeformatter(rsa);
+                var deformatter = new RSAPKCS1SignatureDeformatter(rsa);
 
                 //Set the hash algorithm to SHA-256
-                f.SetHashAlgorithm("SHA256");
+                deformatter.SetHashAlgorithm("SHA256");
 
                 //Signature HashCode
-                if (f.VerifySignature(CalculateDataHash(data), signedHash))
+                if (deformatter.VerifySignature(CalculateDataHash(data), signedHash))
                     return true;
             }
 

@@ -25,7 +25,7 @@ namespace Armour
         /// </summary>
         /// <param name="fileName">The file name or path.</param>
         /// <returns>Image for image files, Unknown otherwise.</returns>
-        public static MediaType Deduct(string fileName)
+        public static MediaType Deduce(string fileName)
         {
             return GetMimeTypeForFileExtension(fileName).StartsWith("image/") ? MediaType.Image : MediaType.Unknown;
         }

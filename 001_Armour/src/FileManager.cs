@@ -741,7 +741,7 @@ namespace Armour
 		private void PrepareUpload(string sourcePath, string tempPath, ImageHandlingStrategy imageSetup, ref string relativeFile)
 		{
 			bool custom = false;
-			if (FileFormatHelper.Deduct(sourcePath) == MediaType.Image && imageSetup != ImageHandlingStrategy.AsIs)
+			if (FileFormatHelper.Deduce(sourcePath) == MediaType.Image && imageSetup != ImageHandlingStrategy.AsIs)
 			{
 				BitmapSource img = null;
 				try

@@ -97,7 +97,7 @@ namespace Armour {
 
             // The message is registered before the hook is added, so WndProc never compares
             // against the initial 0.
-            singleInstanceMessageID = WinAPI.User.RegisterWindowMessage("ArmourSingleInstanceNotify");
+            singleInstanceMessageID = WinAPI.User.RegisterWindowMessage(Meta.SingleInstanceMessage);
 
             var helper = new WindowInteropHelper(this);
             var src = HwndSource.FromHwnd(helper.Handle);
@@ -112,7 +112,7 @@ namespace Armour {
             currentTabSelection = sidebar.SelectedIndex;
 
             // The result controls whether "Check for updates..." is offered.
-            SockerHelper.TestAsync(Meta.Updates.UpdateServer, 443, (res) => {
+            SocketHelper.TestAsync(Meta.Updates.UpdateServer, 443, (res) => {
                 IsUpdaterEnabled = res;
             });
 
@@ -166,18 +166,18 @@ namespace Armour {
                     this.ProcessLaunchAction(action, launchUri);
                 }
             } else switch(msg) {
-                    case Win32Consts.WM_POWERBROADCAST:
+                    case WinAPI.Win32Consts.WM_POWERBROADCAST:
                         // Every power broadcast is marked handled; only suspend and automatic
                         // resume are passed on to the connection manager.
                         handled = true;
 
-                        if(wParamValue == Win32Consts.PBT_APMSUSPEND) {
+                        if(wParamValue == WinAPI.Win32Consts.PBT_APMSUSPEND) {
                             Meta.Log("Computer is being suspended");
 
                             // The null-conditional call makes a broadcast that arrives while
                             // Meta.Connect is null a no-op.
                             Meta.Connect?.NotifyPowerStateChange(true);
-                        } else if(wParamValue == Win32Consts.PBT_APMRESUMEAUTOMATIC) {
+                        } else if(wParamValue == WinAPI.Win32Consts.PBT_APMRESUMEAUTOMATIC) {
                             Meta.Log("Computer is being resumed");
 
                             Meta.Connect?.NotifyPowerStateChange(false);
@@ -491,7 +491,7 @@ namespace Armour {
         }
 
         void UpdateTimer_Tick(object sender, EventArgs e) {
-            SockerHelper.TestAsync(Meta.Updates.UpdateServer, 443, (res) => {
+            SocketHelper.TestAsync(Meta.Updates.UpdateServer, 443, (res) => {
                 this.IsUpdaterEnabled = res;
 
                 if(res) {

@@ -12,7 +12,7 @@ namespace Armour
     /// </summary>
     public partial class UpdateDownloadWindow : Window
     {
-        #region Constans
+        #region Constants
 
         /// <summary>
         /// Auto update cmd parameter

@@ -39,8 +39,8 @@ namespace Armour
             if (handle == IntPtr.Zero)
                 return;
 
-            int style = WinAPI.User.GetWindowLong(handle, Win32Consts.GWL_STYLE);
-            WinAPI.User.SetWindowLong(handle, Win32Consts.GWL_STYLE, style & ~(Win32Consts.WS_MINIMIZEBOX | Win32Consts.WS_MAXIMIZEBOX));
+            int style = WinAPI.User.GetWindowLong(handle, WinAPI.Win32Consts.GWL_STYLE);
+            WinAPI.User.SetWindowLong(handle, WinAPI.Win32Consts.GWL_STYLE, style & ~(WinAPI.Win32Consts.WS_MINIMIZEBOX | WinAPI.Win32Consts.WS_MAXIMIZEBOX));
         }
 
         #endregion

@@ -1,4 +1,4 @@
-namespace Armour
+namespace Armour.WinAPI
 {
     /// <summary>
     /// Win32 values that the window code compares against or passes on.

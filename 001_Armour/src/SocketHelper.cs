@@ -6,7 +6,7 @@ namespace Armour
     /// <summary>
     /// A container for socket helper methods.
     /// </summary>
-    public static class SockerHelper
+    public static class SocketHelper
     {
         #region Public methods
 
