@@ -341,7 +341,7 @@ namespace Armour
             {
                 if (KMS != null)
                 {
-                    return KMS.HasValidKeySet(KMS.User, (uint)((DateTimeOffset)DateTimeOffset.Now).ToUnixTimeSeconds());
+                    return KMS.HasValidKeySet(KMS.User, (uint)DateTimeOffset.Now.ToUnixTimeSeconds());
                 }
                 return false;
             }
@@ -373,8 +373,8 @@ namespace Armour
                 (string manufacturer, string model) = RegistryHelper.FindDeviceInfo();
                 var info = new ClientInfo
                 {
-                    ClientVersion = "5.12.0",
-                    ClientLevel = "5_12_0",
+                    ClientVersion = Shared.Data.VersionForDisplay,
+                    ClientLevel = Shared.Data.VersionID,
 
                     OSPlatformVersion = Environment.OSVersion.Version.ToString(),
                     OSPlatformLevel = RegistryHelper.FindWindowsReleaseID() ?? "UNKN",
@@ -583,32 +583,32 @@ namespace Armour
             if (Branding == AppBranding.Armour)
             {
                 // Derive feed type from preferences, to use between the official and alternative update feeds
-                string uri;
+                string feed;
                 switch (Settings.UpdateFeed)
                 {
                     case SettingsManager.UpdateChannel.Production:
                     default:
-                        uri = "updates";
+                        feed = "updates";
                         break;
                     case SettingsManager.UpdateChannel.Test:
-                        uri = "test";
+                        feed = "test";
                         break;
                     case SettingsManager.UpdateChannel.Partners:
-                        uri = "partners";
+                        feed = "partners";
                         break;
                     case SettingsManager.UpdateChannel.Sales:
-                        uri = "sales";
+                        feed = "sales";
                         break;
                     case SettingsManager.UpdateChannel.Demo:
-                        uri = "demo";
+                        feed = "demo";
                         break;
 
                     case SettingsManager.UpdateChannel.QA:
-                        uri = "qa";
+                        feed = "qa";
                         break;
                 }
 
-                updateFeed = string.Format(Environment.GetEnvironmentVariable("ARMOUR_UPDATE_FEED_URI") ?? Meta.strUpdateFeedURI, uri);
+                updateFeed = string.Format(Environment.GetEnvironmentVariable("ARMOUR_UPDATE_FEED_URI") ?? Meta.strUpdateFeedURI, feed);
             }
             else
             {
@@ -626,29 +626,29 @@ namespace Armour
                 // Derive feed type from preferences, to use between the official and alternative update feeds
                 if (Settings.UpdateFeed != SettingsManager.UpdateChannel.Production)
                 {
-                    string uri;
+                    string suffix;
                     switch (Settings.UpdateFeed)
                     {
                         case SettingsManager.UpdateChannel.Test:
                         default:
-                            uri = "_test";
+                            suffix = "_test";
                             break;
                         case SettingsManager.UpdateChannel.Partners:
-                            uri = "_partners";
+                            suffix = "_partners";
                             break;
                         case SettingsManager.UpdateChannel.Sales:
-                            uri = "_sales";
+                            suffix = "_sales";
                             break;
                         case SettingsManager.UpdateChannel.Demo:
-                            uri = "_demo";
+                            suffix = "_demo";
                             break;
 
                         case SettingsManager.UpdateChannel.QA:
-                            uri = "_qa";
+                            suffix = "_qa";
                             break;
                     }
 
-                    releases = string.Format(Meta.strReleaseNotesURI, uri);
+                    releases = string.Format(Meta.strReleaseNotesURI, suffix);
                 }
                 else
                 {
@@ -1054,8 +1054,7 @@ namespace Armour
             }
 
             // File paths
-            var assemblyLocation = Assembly.GetEntryAssembly().Location;
-            Meta.exePath = assemblyLocation;
+            Meta.exePath = Assembly.GetEntryAssembly().Location;
             Meta.exeFolder = System.IO.Path.GetDirectoryName(Meta.exePath);
 
             // Core library path
@@ -1083,7 +1082,7 @@ namespace Armour
             var sb = new StringBuilder();
             sb.Append(Meta.AppID);
             sb.Append("/");
-            sb.Append("5.12.0");
+            sb.Append(Shared.Data.VersionForDisplay);
             sb.Append(" (");
             sb.Append(Environment.Is64BitProcess ? "x64" : "x86");
             sb.Append("; ");
