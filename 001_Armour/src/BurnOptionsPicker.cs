@@ -166,10 +166,10 @@ namespace Armour
         {
             if (BurnMode != MessageBurnMode.Off)
             {
-                int total = Days * 86400 + Hours * 3600 + Minutes * 60;
+                int total = Days * BurnHelper.DayInSeconds + Hours * BurnHelper.HourInSeconds + Minutes * BurnHelper.MinuteInSeconds;
 
                 if (total == 0)
-                    total = 60;
+                    total = BurnHelper.MinuteInSeconds;
 
                 return (uint)total;
             }

@@ -93,8 +93,7 @@ namespace Armour
             // The avatar path is built from PhotoID; whether the file exists is not checked.
             if (contact != null && !string.IsNullOrEmpty(contact.PhotoID))
             {
-                var target = System.IO.Path.Combine(Meta.AppFolderAvatars, $"{contact.PhotoID}.dat");
-                return target;
+                return System.IO.Path.Combine(Meta.AppFolderAvatars, $"{contact.PhotoID}.dat");
             }
             return null;
         }

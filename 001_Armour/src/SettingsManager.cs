@@ -146,7 +146,7 @@ namespace Armour
                     WriteBool(key, strShowNotificationPreviews, ShowNotificationPreviews);
 
                     WriteTime(key, strNextKeyRolloverTime, NextKeyRolloverTime);
-                    WriteTime(key, strLastUpdateCheck, LastUpdateCheck == DateTimeOffset.MinValue ? (DateTimeOffset?)null : LastUpdateCheck);
+                    WriteTime(key, strLastUpdateCheck, LastUpdateCheck == DateTimeOffset.MinValue ? null : LastUpdateCheck);
 
                     key.SetValue(strSelectedTab, MainWindow_SelectedTab, RegistryValueKind.DWord);
                     WriteInt(key, strWindowX, MainWindowState.X);
@@ -240,7 +240,7 @@ namespace Armour
         {
             using (var key = OpenKey())
             {
-                PreviousVersion = key?.GetValue(strVersion) is int version ? version : (int?)null;
+                PreviousVersion = key?.GetValue(strVersion) is int version ? version : null;
 
                 updateFeed = ReadChannel(key, strUpdateFeed) ?? UpdateChannel.Production;
                 UpdateFeedOverride = ReadChannel(key, strUpdateFeedOverride);

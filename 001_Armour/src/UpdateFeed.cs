@@ -23,10 +23,9 @@ namespace Armour
             {
                 // Returns the highest version strictly above currentVersion, or null when none is
                 // newer; an equal version never counts as an update.
-                var update = Updates.Where((u, b) => u.Version > currentVersion)
+                return Updates.Where(u => u.Version > currentVersion)
                     .OrderByDescending(u => u.Version)
                     .FirstOrDefault();
-                return update;
             }
             // An empty list yields null, the same result as a list with no newer entry.
             return null;

@@ -109,7 +109,7 @@ namespace Armour.MVVM.ViewModels
             Contact = contact;
             SearchResult = searchResult;
             // Passes true only when there is no search result text.
-            Avatar = viewModelFactory.CreateAvatarViewModel(Contact, string.IsNullOrWhiteSpace(searchResult) ? true : false);
+            Avatar = viewModelFactory.CreateAvatarViewModel(Contact, string.IsNullOrWhiteSpace(searchResult));
         }
 
         #endregion
