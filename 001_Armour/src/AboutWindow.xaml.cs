@@ -56,7 +56,7 @@ namespace Armour
                 e.Handled = true;
                 Close();
             }
-            else if (Meta.Branding == ApplicationModule.BrandingModes.Personal &&
+            else if (Meta.Branding == AppBranding.Armour &&
                      Keyboard.IsKeyDown(Key.RightShift) &&
                      Keyboard.IsKeyDown(Key.LeftCtrl) &&
                      (e.Key >= Key.D1 && e.Key <= Key.D9))
