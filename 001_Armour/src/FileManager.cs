@@ -820,12 +820,12 @@ namespace Armour
 			FileUploadErrorDelegate subscribers;
 			MessageBase msg = null;
 			bool fixUID = false;
-			string temp;
-			if (pendingUploadUIDs.TryGetValue(id, out temp))
+			string tempUID;
+			if (pendingUploadUIDs.TryGetValue(id, out tempUID))
 			{
 				fixUID = true;
 				pendingUploadUIDs.Remove(id);
-				msg = Meta.Messages.FindMessageEx(temp);
+				msg = Meta.Messages.FindMessageEx(tempUID);
 			}
 
 			if (msg == null)
@@ -867,11 +867,11 @@ namespace Armour
 		private void CoreHandler_OnFileUploadEncrypted(string id, string encryptedFilename, string getUri, Core.CryptoData cryptoDetails)
 		{
 			FileUploadEncryptedDelegate subscribers;
-			string temp;
-			if (pendingUploadUIDs.TryGetValue(id, out temp))
+			string tempUID;
+			if (pendingUploadUIDs.TryGetValue(id, out tempUID))
 			{
 				pendingUploadUIDs.Remove(id);
-				MessageBase msg = Meta.Messages.FindMessageEx(temp);
+				MessageBase msg = Meta.Messages.FindMessageEx(tempUID);
 				if (msg != null)
 				{
 					msg.UID = id;
