@@ -24,7 +24,7 @@ namespace Armour
         public const string CharredMessage = "Burned message.";
 
         /// <summary>
-        /// "New Message" text that shows in notification center on macOS.
+        /// "New Message" text that notifications show when message previews are off.
         /// </summary>
         public const string NewMessage = "You have a new message";
 

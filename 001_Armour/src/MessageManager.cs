@@ -39,7 +39,7 @@ namespace Armour
         private const string TextMimeType = "text/plain";
 
         // Shown instead of the text of a time-sensitive message, as in the inbox
-        private const string HiddenContentPreview = "Time sensitive contents hidden. Open to view.";
+        private const string HiddenContentPreview = ArmourStrings.TimeSensitive;
 
         // The longest single wait of a burn timer; a later burn waits again
         private static readonly TimeSpan MaximumBurnWait = TimeSpan.FromDays(7);

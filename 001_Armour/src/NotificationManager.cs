@@ -80,7 +80,7 @@ namespace Armour
             {
                 toaster.ShowText(
                     caption: ShowPreviews ? "Message from " + Meta.Lookup.Resolve(user) : Meta.AppName,
-                    message: ShowPreviews ? message.TrimWithEllipsis(256) : "You have a new message",
+                    message: ShowPreviews ? message.TrimWithEllipsis(256) : ArmourStrings.NewMessage,
                     uri: Uri.EscapeDataString(user.URI + "@@" + user.Community + "@@" + uid),
                     avatar: ShowPreviews ? Meta.Contacts.FindAvatar(user.URI, user.Community) : null
                 );
@@ -125,7 +125,7 @@ namespace Armour
             {
                 toaster.ShowText(
                     caption: ShowPreviews ? "Message from " + Meta.Lookup.Resolve(user) : Meta.AppName,
-                    message: ShowPreviews ? "File attachment" : "You have a new message",
+                    message: ShowPreviews ? ArmourStrings.Attachment : ArmourStrings.NewMessage,
                     uri: Uri.EscapeDataString(user.URI + "@@" + user.Community + "@@" + uid),
                     avatar: ShowPreviews ? Meta.Contacts.FindAvatar(user.URI, user.Community) : null
                 );
@@ -171,7 +171,7 @@ namespace Armour
             {
                 toaster.ShowGroup(
                     caption: ShowPreviews ? "Message in group \"" + (Meta.Messages.FindGroupDescription(roomName) ?? "Untitled") + "\"" : Meta.AppName,
-                    message: ShowPreviews ? message.TrimWithEllipsis(256) : "You have a new message",
+                    message: ShowPreviews ? message.TrimWithEllipsis(256) : ArmourStrings.NewMessage,
                     uri: Uri.EscapeDataString(roomName + "@@" + uid)
                 );
             }
@@ -212,7 +212,7 @@ namespace Armour
             {
                 toaster.ShowGroup(
                     caption: ShowPreviews ? "Message in group \"" + (Meta.Messages.FindGroupDescription(roomName) ?? "Untitled") + "\"" : Meta.AppName,
-                    message: ShowPreviews ? "File attachment" : "You have a new message",
+                    message: ShowPreviews ? ArmourStrings.Attachment : ArmourStrings.NewMessage,
                     uri: Uri.EscapeDataString(roomName + "@@" + uid)
                 );
             }

@@ -61,7 +61,7 @@ namespace Armour.MVVM.ViewModels
             {
                 // Time sensitive, was never acknowledged and isn't burned yet because it wasn't sent by us and we didn't schedule it yet
                 // So it must be received by us but was either not read or not burned yet.
-                ContentPreview = "Time sensitive contents hidden. Open to view.";
+                ContentPreview = ArmourStrings.TimeSensitive;
             }
             else if (!String.IsNullOrWhiteSpace(message.RelativeFile))
             {
@@ -113,7 +113,7 @@ namespace Armour.MVVM.ViewModels
             {
                 // Time sensitive, was never acknowledged and isn't burned yet because it wasn't sent by us and we didn't schedule it yet
                 // So it must be received by us but was either not read or not burned yet.
-                ContentPreview = "Time sensitive contents hidden. Open to view.";
+                ContentPreview = ArmourStrings.TimeSensitive;
             }
             else if (!String.IsNullOrWhiteSpace(message.RelativeFile))
             {
