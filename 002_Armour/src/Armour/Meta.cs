@@ -141,7 +141,7 @@ namespace Armour
         {
             // Compute now
             var agent = new StringBuilder();
-            agent.Append("ArmourDesktop");
+            agent.Append(Shared.Data.AppNameNoSpace);
             agent.Append("/");
             agent.Append(Shared.Data.VersionForDisplay);
             agent.Append(" (");
