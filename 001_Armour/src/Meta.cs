@@ -491,8 +491,8 @@ namespace Armour
 
         #region Versions and Build Details
 
-        public static string AppName => "Armour Desktop";
-        public static string AppID { get { return "ArmourDesktop"; } }
+        public static string AppName => Shared.Data.AppName;
+        public static string AppID { get { return Shared.Data.AppNameNoSpace; } }
         public static string AppShellID { get { return strAppShellID; } }
         public static string AppRegistryPath { get { return strRegistryPath; } }
 
