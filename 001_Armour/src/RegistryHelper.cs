@@ -17,17 +17,17 @@ namespace Armour
             string manufacturer = null;
             string model = null;
 
-            RegistryKey remoteRegKey = 
+            RegistryKey key = 
                 Registry.LocalMachine.OpenSubKey(@"SYSTEM\CurrentControlSet\Control\SystemInformation", false);
 
-            if (remoteRegKey is RegistryKey)
+            if (key is RegistryKey)
             {
-                manufacturer = remoteRegKey.GetValue("SystemManufacturer", strDefaultDeviceManufacturer)
+                manufacturer = key.GetValue("SystemManufacturer", strDefaultDeviceManufacturer)
                     as string;
-                model = remoteRegKey.GetValue("SystemProductName", strDefaultDeviceModel)
+                model = key.GetValue("SystemProductName", strDefaultDeviceModel)
                     as string;
 
-                remoteRegKey.Close();
+                key.Close();
             }
 
             // A key that is missing or a value that is not a string both fall back to the generic
@@ -39,14 +39,14 @@ namespace Armour
         {
             string windowsReleaseId = null;
 
-            RegistryKey remoteRegKey = 
+            RegistryKey key = 
                 Registry.LocalMachine.OpenSubKey(@"SOFTWARE\Microsoft\Windows NT\CurrentVersion", false);
 
-            if (remoteRegKey is RegistryKey)
+            if (key is RegistryKey)
             {
-                windowsReleaseId = remoteRegKey.GetValue("ReleaseId",null) as string;
+                windowsReleaseId = key.GetValue("ReleaseId",null) as string;
 
-                remoteRegKey.Close();
+                key.Close();
             }
 
             // Returns null when the key or the ReleaseId value is absent, or when the value is not
@@ -60,15 +60,15 @@ namespace Armour
         /// </summary>
         public static int PutStringToRegistryExchange(string inputData)
         {
-            RegistryKey RemoteRegKey = null;
+            RegistryKey key = null;
             int res = -1;
-            try { RemoteRegKey = Registry.CurrentUser.CreateSubKey(Meta.AppRegistryPath + @"\Go", true); } catch { }
-            if (RemoteRegKey is RegistryKey)
+            try { key = Registry.CurrentUser.CreateSubKey(Meta.AppRegistryPath + @"\Go", true); } catch { }
+            if (key is RegistryKey)
             {
                 res = new Random().Next();
-                RemoteRegKey.SetValue(res.ToString(), inputData);
+                key.SetValue(res.ToString(), inputData);
 
-                RemoteRegKey.Close();
+                key.Close();
             }
 
             return res;
@@ -80,37 +80,37 @@ namespace Armour
         /// </summary>
         public static string GetStringFromRegistryExchange(int id)
         {
-            RegistryKey RemoteRegKey = null;
+            RegistryKey key = null;
             string res = null;
-            try { RemoteRegKey = Registry.CurrentUser.CreateSubKey(Meta.AppRegistryPath + @"\Go", true); } catch { }
-            if (RemoteRegKey is RegistryKey)
+            try { key = Registry.CurrentUser.CreateSubKey(Meta.AppRegistryPath + @"\Go", true); } catch { }
+            if (key is RegistryKey)
             {
-                res = RemoteRegKey.GetValue(id.ToString(), null) as string;
+                res = key.GetValue(id.ToString(), null) as string;
 
                 if (res != null)
                 {
-                    RemoteRegKey.DeleteValue(id.ToString(), false);
+                    key.DeleteValue(id.ToString(), false);
                 }
 
-                RemoteRegKey.Close();
+                key.Close();
             }
             return res;
         }
 
         public static bool GetBoolFromRegistrySettings(string name, bool defaultValue)
         {
-            RegistryKey RemoteRegKey = null;
+            RegistryKey key = null;
             bool res = defaultValue;
-            try { RemoteRegKey = Registry.CurrentUser.CreateSubKey(Meta.AppRegistryPath ?? "", true); }
-            catch { RemoteRegKey = null; }
+            try { key = Registry.CurrentUser.CreateSubKey(Meta.AppRegistryPath ?? "", true); }
+            catch { key = null; }
 
             try
             {
-                if (RemoteRegKey is RegistryKey)
+                if (key is RegistryKey)
                 {
                     // Stored strings such as "True" or integers convert; anything unconvertible
                     // falls back to defaultValue below.
-                    res = Convert.ToBoolean(RemoteRegKey.GetValue(name, defaultValue));
+                    res = Convert.ToBoolean(key.GetValue(name, defaultValue));
                 }
             }
             catch
@@ -119,7 +119,7 @@ namespace Armour
             }
             finally
             {
-                RemoteRegKey?.Close();
+                key?.Close();
             }
             return res;
         }
