@@ -38,9 +38,6 @@ namespace Armour
 
         private const string TextMimeType = "text/plain";
 
-        // Shown instead of the text of a time-sensitive message, as in the inbox
-        private const string HiddenContentPreview = ArmourStrings.TimeSensitive;
-
         // The longest single wait of a burn timer; a later burn waits again
         private static readonly TimeSpan MaximumBurnWait = TimeSpan.FromDays(7);
 
@@ -689,7 +686,7 @@ namespace Armour
             }
             RefreshUnreadCount();
 
-            var text = IsEphemeral(message) ? HiddenContentPreview : message.GetTextData();
+            var text = IsEphemeral(message) ? ArmourStrings.TimeSensitive : message.GetTextData();
             var cached = message;
             Raise(() => Meta.Notifications?.NotifyChatMessageWithReply(cached.User, cached.UID, text));
         }
@@ -724,7 +721,7 @@ namespace Armour
                     SendReceivedNotification(message);
                 }
 
-                var text = IsEphemeral(message) ? HiddenContentPreview : message.Body;
+                var text = IsEphemeral(message) ? ArmourStrings.TimeSensitive : message.Body;
                 Raise(() => Meta.Notifications?.NotifyGroupMessageWithReply(roomName, uid, text));
             }
 
